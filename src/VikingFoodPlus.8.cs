@@ -13,32 +13,14 @@ namespace VikingFoodPlus
     public partial class VikingFoodPlus : BaseUnityPlugin
     {
         // Which animals may eat these herbs
-        public static readonly string[] FeedAnimals = { "Boar", "Wolf", "Lox", "Asksvin", "Hen" };
+        internal static readonly string[] FeedAnimals = { "Boar", "Wolf", "Lox", "Asksvin", "Hen" };
 
         // Taming feeds: each herb has its own text and color
-        public class FeedSpec
-        {
-            /// <summary>
-            /// Hex is written by hand next to Tint and is not computed from it, so changing one
-            /// leaves the other as it was.
-            /// </summary>
-            public string Id, De, En, Desc, DescEn, Ingredients, Hex;
-            public Color Tint;
-            public float Strength;
-            public int Min;
-            /// <summary>
-            /// Unlike the field order, min comes before the ingredient string, and the float
-            /// strength comes before the hex text. The two description texts come last, German
-            /// first.
-            /// </summary>
-            public FeedSpec(string id, string de, string en, int min, string ing, Color t, float str, string hex, string dD, string dE)
-            { Id = id; De = de; En = en; Min = min; Ingredients = ing; Tint = t; Strength = str; Hex = hex; Desc = dD; DescEn = dE; }
-        }
         /// <summary>
         /// Ingredient strings list "Prefab:count" pairs separated by commas, with no spaces. Min
         /// runs from 1 to 3 across these entries.
         /// </summary>
-        public static readonly FeedSpec[] Feeds = new[]
+        internal static readonly FeedSpec[] Feeds = new[]
         {
             new FeedSpec("TamingHerb","Zähmkraut","Taming herb",1,"Dandelion:4,Raspberry:4,Honey:1",
                 new Color(0.7f,1f,0.25f),1.4f,"#B8FF4D",
@@ -62,26 +44,13 @@ namespace VikingFoodPlus
 
         // Drink buffs: the name says what the horn does for you,
         // the info line says exactly what it changes.
-        public class DrinkSpec
-        {
-            public string Key, De, En, Desc, DescEn, Buff, BuffEn, Tip, TipEn, Ingredients;
-            public bool Group;     // works while a fellow player is standing near you
-            public float Strength; // 0.1 = 10%
-            /// <summary>
-            /// The arguments do not follow the field order. Group comes second, and ingredients and
-            /// strength come last. A swapped pair of string arguments still compiles, so check the
-            /// table below against this order.
-            /// </summary>
-            public DrinkSpec(string key, bool group, string de, string en, string dD, string dE, string buff, string buffEn, string tip, string tipEn, string ing, float strength)
-            { Key = key; Group = group; De = de; En = en; Desc = dD; DescEn = dE; Buff = buff; BuffEn = buffEn; Tip = tip; TipEn = tipEn; Ingredients = ing; Strength = strength; }
-        }
         /// <summary>
         /// Strength is the fraction that the Tip text states by hand, so Cook's 0.10 appears as "10
         /// %". Rower's 0.03 is per player: four players reach RowerMax 0.12, the "max +12%" of its
         /// tip. Every personal Key also appears in DrinkColors, and every group Key appears in
         /// KegColors.
         /// </summary>
-        public static readonly DrinkSpec[] Drinks = new[]
+        private static readonly DrinkSpec[] Drinks = new[]
         {
             // Personal brews - you alone
             new DrinkSpec("Fisher", false, "Fischerbräu", "Fisher's brew", "Riecht nach Köder. Die Fische mögen das.", "Smells of bait. The fish like that.",
@@ -110,7 +79,7 @@ namespace VikingFoodPlus
         };
 
         // Colour per drink
-        public static readonly Dictionary<string, Color> DrinkColors = new Dictionary<string, Color>
+        private static readonly Dictionary<string, Color> DrinkColors = new Dictionary<string, Color>
         {
             { "Fisher", new Color(0.15f,0.55f,1f) },
             { "Cook", new Color(1f,0.55f,0.05f) },
@@ -124,7 +93,7 @@ namespace VikingFoodPlus
         /// This holds only the four group drinks; the personal drinks have their colours in
         /// DrinkColors.
         /// </summary>
-        public static readonly Dictionary<string, Color> KegColors = new Dictionary<string, Color>
+        private static readonly Dictionary<string, Color> KegColors = new Dictionary<string, Color>
         {
             { "Shieldbrothers", new Color(0.62f,0.66f,0.78f) },
             { "Battlecry", new Color(0.95f,0.12f,0.1f) },
@@ -136,63 +105,29 @@ namespace VikingFoodPlus
         /// These plain static fields are not readonly, so any code can change them after start. The
         /// values written here are only their starting values.
         /// </summary>
-        public static bool ShowFermentTime = true;
-        public static int MaxActiveDrinks = 2;
+        internal static bool ShowFermentTime = true;
+        internal static int MaxActiveDrinks = 2;
 
         /// <summary>
         /// This equals the 0.05 Strength of the Shieldbrothers and Battlecry entries, but it is a
         /// separate value; nothing here ties them together.
         /// </summary>
-        public static float GroupBonus = 0.05f;
+        internal static float GroupBonus = 0.05f;
 
-        public static float RestBonus = 0.5f;
+        internal static float RestBonus = 0.5f;
 
         // Rower's keg: up to this much faster when the whole boat pulls together
-        public static float RowerMax = 0.12f;
+        internal static float RowerMax = 0.12f;
 
         /* == Secret recipes ==
          * You only ever learn them: a scroll from the world,
          * or from Haldor after the matching boss is defeated. */
-        public class SecretSpec
-        {
-            /// <summary>
-            /// Every entry uses "QueensJam" as its Model. Ingredients follow the same
-            /// "Prefab:count" comma format as every other table in this file.
-            /// </summary>
-            public string Id, De, En, Model, Ingredients, DescDe, DescEn;
-            public float Hp, Stamina, Eitr, Regen;
-            /// <summary>
-            /// Runs from 1 to 4 and never decreases down the Secrets list.
-            /// </summary>
-            public int Level;
-            // Where to find the recipe
-            public string HintDe, HintEn;
-            /// <summary>
-            /// These tip texts hold their percentages as plain text and are not built from
-            /// EffectValue.
-            /// </summary>
-            public string EffDe, EffEn, TipDe, TipEn;
-            public string BiomeDe, BiomeEn;
-            // Effect key and its value
-            public string Effect;
-            /// <summary>
-            /// The sign gives the direction. Sneak at -0.25 means sneaking costs 25% less stamina,
-            /// and undead at 0.10 means +10% damage. TipDe and TipEn state the same percentage as
-            /// plain text, so a change here has to be copied into both tips.
-            /// </summary>
-            public float EffectValue;
-            // Loot locations (comma separated) and trader
-            public string Loot, Trader;
-            // Boss that unlocks the recipe at the trader
-            public string BossKey, BossDe, BossEn;
-            public Color Seal;
-        }
         /// <summary>
         /// Each BossKey here also appears in Victories, so the same boss gates both the secret
         /// recipe and the feast. Loot lists several location names separated by commas, with no
         /// spaces. Trader is written in lower case in every entry.
         /// </summary>
-        public static readonly SecretSpec[] Secrets = new[]
+        private static readonly SecretSpec[] Secrets = new[]
         {
             new SecretSpec{ Id="GraveShroom", De="Gefüllter Grabpilz", En="Stuffed grave shroom", Model="QueensJam",
                 Hp=44f, Stamina=16f, Eitr=0f, Regen=3f, Level=1,
@@ -276,61 +211,34 @@ namespace VikingFoodPlus
         /// Starts empty. The readonly modifier only fixes the reference, so entries can still be
         /// added and removed.
         /// </summary>
-        public static readonly Dictionary<string, string> ScrollToSecret = new Dictionary<string, string>();
-        public class SecretLoot
-        {
-            public string Id, Prefab;
-            public int Amount;
-            public float Chance;
-            public string World;
-            public string BossKey;
-        }
+        internal static readonly Dictionary<string, string> ScrollToSecret = new Dictionary<string, string>();
         /// <summary>
         /// Starts empty. Only the list reference is fixed; its rows can change.
         /// </summary>
-        public static readonly List<SecretLoot> LootTable = new List<SecretLoot>();
-        public class SecretTrade
-        {
-            public string Id, Station, Item, Cost, BossKey;
-            public int Price;
-            public float Chance;
-        }
+        internal static readonly List<SecretLoot> LootTable = new List<SecretLoot>();
         /// <summary>
         /// Starts empty. Only the list reference is fixed; its rows can change.
         /// </summary>
-        public static readonly List<SecretTrade> TradeTable = new List<SecretTrade>();
+        internal static readonly List<SecretTrade> TradeTable = new List<SecretTrade>();
 
         // Undead damage bonus, scroll requirement and scroll chance
-        public static float UndeadBonus = 0.10f;
-        public static bool NeedScroll = true;
+        internal static float UndeadBonus = 0.10f;
+        internal static bool NeedScroll = true;
         /// <summary>
         /// Written as a fraction, like the other bonus values in this file, so 0.12 stands for 12
         /// %.
         /// </summary>
-        public static float ScrollChanceValue = 0.12f;
+        internal static float ScrollChanceValue = 0.12f;
 
         /* == Boss victory feasts ==
          * The boss's own trophy is the key ingredient, and every dish
          * takes the matching vanilla feast as its base. */
-        public class VictorySpec
-        {
-            /// <summary>
-            /// In every feast, Trophy repeats the first entry of Ingredients with a count of 1, so
-            /// keep the two in step. BossKey uses the same key strings as SecretSpec.BossKey, such
-            /// as "defeated_gdking" for the Elder.
-            /// </summary>
-            public string Boss, De, En, DescDe, DescEn, VanillaBase, Ingredients, Trophy, BossKey, BossDe, BossEn;
-            public float Hp, Stamina, Eitr, Regen;
-            public int Level;
-            public Color Tint;
-            public string Effect, EffDe, EffEn, TipDe, TipEn;
-        }
 
         /// <summary>
         /// The keys are the Boss names used in Victories ("Elder", "Queen", "Fimbul"), not trophy
         /// prefab names. Moder's array holds six values; the others hold five.
         /// </summary>
-        public static readonly Dictionary<string, float[]> TrophyDefaults = new Dictionary<string, float[]>()
+        private static readonly Dictionary<string, float[]> TrophyDefaults = new Dictionary<string, float[]>()
         {
             { "Eikthyr",     new float[] { 0f, 0f, 1.0f, 0f, 0.45f } },
             { "Elder",       new float[] { -90f, 0f, 0.7f, 0f, 0.55f } },
@@ -343,7 +251,7 @@ namespace VikingFoodPlus
         };
 
         // One feast per boss
-        public static readonly VictorySpec[] Victories = new[]
+        internal static readonly VictorySpec[] Victories = new[]
         {
             new VictorySpec { Boss="Eikthyr", De="Hirschkönigs-Braten", En="Stag king's roast",
                 DescDe="Ein Festmahl zu Ehren des Sieges über Eikthyr. Es knistert noch ein wenig.", DescEn="A feast to honour the victory over Eikthyr. It still crackles a little.",
@@ -404,13 +312,13 @@ namespace VikingFoodPlus
         };
 
         // Boss victory feast per eaten item
-        public static readonly Dictionary<string, VictorySpec> VictoryByEatItem = new Dictionary<string, VictorySpec>();
+        internal static readonly Dictionary<string, VictorySpec> VictoryByEatItem = new Dictionary<string, VictorySpec>();
 
-        public static bool VictoryShowMessage = true;
-        public static bool VictoryNeedKill = true;
+        internal static bool VictoryShowMessage = true;
+        internal static bool VictoryNeedKill = true;
 
         // ID, German name, English name, model, HP, stamina, level, ingredients
-        public static readonly FoodSpec[] Foods = new[] {
+        private static readonly FoodSpec[] Foods = new[] {
             new FoodSpec("BoarHerbRoast","Wildschwein-Kräuterbraten","Boar herb roast","CookedMeat",36f,13f,1,"TrophyBoar:1,Dandelion:5,Honey:3"),
             new FoodSpec("BerryMash","Waldbeerenmus","Forest berry mash","QueensJam",12f,40f,1,"Raspberry:8,Dandelion:4,Honey:3"),
             new FoodSpec("YellowMushroomSoup","Gelbe Pilzsuppe","Yellow mushroom soup","CarrotSoup",15f,48f,1,"MushroomYellow:8,Carrot:4,Blueberries:4"),
@@ -443,14 +351,14 @@ namespace VikingFoodPlus
         };
 
         // Holiday dishes and the season keys they belong to
-        public static readonly Dictionary<string, string[]> Seasons = new Dictionary<string, string[]>()
+        private static readonly Dictionary<string, string[]> Seasons = new Dictionary<string, string[]>()
         {
             { "MidsummerCake", new[]{"maypole","midsummer"} },
             { "TurnipGhostSoup", new[]{"pointy","jack","halloween","pumpkin"} },
             { "YuleRoast", new[]{"xmas","yule","christmas","mistletoe","garland","gift"} },
         };
         // ID, German and English info lines
-        public static readonly Dictionary<string, string[]> Descriptions = new Dictionary<string, string[]>() {
+        private static readonly Dictionary<string, string[]> Descriptions = new Dictionary<string, string[]>() {
             {"BoarHerbRoast",new[]{"Ein ganzes Wildschwein. Na ja, fast.","A whole boar. Well, almost."}},
             {"BerryMash",new[]{"Süß, klebrig und schnell weg.","Sweet, sticky and gone in no time."}},
             {"YellowMushroomSoup",new[]{"Gelb. Warm. Hoffentlich die richtigen Pilze.","Yellow. Warm. Hopefully the right mushrooms."}},
@@ -480,7 +388,7 @@ namespace VikingFoodPlus
             {"NorthernOatPorridge",new[]{"Wärmt von innen, wenn draußen alles friert.","Warms you inside when everything outside freezes."}},
         };
         // Extra buff per dish
-        public static readonly Dictionary<string, BuffSpec> Buffs = new Dictionary<string,BuffSpec> {
+        private static readonly Dictionary<string, BuffSpec> Buffs = new Dictionary<string,BuffSpec> {
             {"BloodThistleStew", new BuffSpec("poison","Poison",0f,0f,0f)},
             {"FrostFishRoast", new BuffSpec("frost","Frost",0f,0f,0f)},
             {"AnglerMistSoup", new BuffSpec("mind",null,0f,1.1f,0f)},
@@ -497,7 +405,7 @@ namespace VikingFoodPlus
         /// Foods Id means editing these strings by hand. The same prefix appears in the
         /// DishModelTweaks key "VFP_Secret_FulingFriedEgg".
         /// </summary>
-        public static readonly FeastSpec[] Feasts = new[] {
+        private static readonly FeastSpec[] Feasts = new[] {
             new FeastSpec("FeastBog","Moorschmaus","Bog feast",
                 "Riecht nach Moor. Alle essen trotzdem mit.","Smells of the bog. Everyone eats anyway.",
                 "FeastSwamps","VFP_DraugrStew:4,VFP_SwampFishStew:2,Bloodbag:4,SpiceForests:1",
@@ -515,22 +423,22 @@ namespace VikingFoodPlus
         /// This holds exactly the three Ids that are keys in Seasons, and each of them is also a
         /// Foods entry and a Buffs entry.
         /// </summary>
-        public static readonly HashSet<string> DishModels = new HashSet<string>() { "MidsummerCake", "TurnipGhostSoup", "YuleRoast" };
+        private static readonly HashSet<string> DishModels = new HashSet<string>() { "MidsummerCake", "TurnipGhostSoup", "YuleRoast" };
 
         // Per-dish model tweaks, keyed by item name
-        public static readonly Dictionary<string, float[]> DishModelTweaks = new Dictionary<string, float[]>
+        private static readonly Dictionary<string, float[]> DishModelTweaks = new Dictionary<string, float[]>
         {
             { "VFP_Secret_FulingFriedEgg", new[] { 0f, 0.01f, 0f } },
         };
 
         // Languages that are neither English nor German
-        public static readonly string[] ExtraLanguages = new[]
+        internal static readonly string[] ExtraLanguages = new[]
         {
             "Russian", "Spanish", "Portuguese_Brazilian", "French", "Polish", "Chinese"
         };
 
         // Languages that reuse an existing table rather than ship their own
-        public static readonly Dictionary<string, string> NearLanguage = new Dictionary<string, string>
+        private static readonly Dictionary<string, string> NearLanguage = new Dictionary<string, string>
         {
             { "Portuguese_European", "Portuguese_Brazilian" },
             { "Chinese_Trad", "Chinese" },

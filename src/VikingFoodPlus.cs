@@ -59,25 +59,12 @@ namespace VikingFoodPlus
         private ConfigEntry<bool> seasonalAlways;
         private ConfigEntry<string> language;
 
-        private static readonly FoodSpec[] Foods;
-        private static readonly Dictionary<string, string[]> Seasons;
-        private static readonly Dictionary<string, string[]> Descriptions;
-
-        private static readonly Dictionary<string, float[]> DishModelTweaks;
-
         private const bool FoodModels = true;
         private const float DishWidth = 0.48f;
         private const float FeastWidth = 0.8f;
-        private static readonly HashSet<string> DishModels;
 
         // --- feasts ---------
-        private static readonly FeastSpec[] Feasts;
-
-        private static readonly Dictionary<string, BuffSpec> Buffs;
         private const float BuffDuration = 600f; // 10 minutes
-
-        internal static readonly string[] ExtraLanguages;
-        private static readonly Dictionary<string, string> NearLanguage;
 
         // --- animal feed --------------------------------------------------
         private ConfigEntry<bool> feedEnabled;
@@ -92,8 +79,6 @@ namespace VikingFoodPlus
         private ConfigEntry<float> feedFireReduction;
         private ConfigEntry<float> feedHeal;
         private ConfigEntry<int> feedMaxStars;
-        internal static readonly string[] FeedAnimals;
-        internal static readonly FeedSpec[] Feeds;
 
         private void BindFeedConfig()
         {
@@ -322,9 +307,6 @@ namespace VikingFoodPlus
 
 
         // --- drinks ---------------------------------------------------------
-        private static readonly DrinkSpec[] Drinks;
-        private static readonly Dictionary<string, Color> DrinkColors;
-        private static readonly Dictionary<string, Color> KegColors;
         private EffectList drinkStartEffects;
 
         private ConfigEntry<bool> drinksEnabled;
@@ -342,12 +324,7 @@ namespace VikingFoodPlus
 
         private const int DrinkSoundVariant = 1;
         private const int KegSoundVariant = 2;
-        internal static bool ShowFermentTime;
         internal static VikingFoodPlus Instance;
-        internal static int MaxActiveDrinks;
-        internal static float GroupBonus;
-        internal static float RestBonus;
-        internal static float RowerMax;
 
         private void BindDrinkConfig()
         {
@@ -411,21 +388,14 @@ namespace VikingFoodPlus
         private const string BarrelId = "VFP_FermentBarrel";
 
         // --- secret recipes -------------------------------------------------
-        internal static readonly Dictionary<string, string> ScrollToSecret;
-        private static readonly SecretSpec[] Secrets;
         private ConfigEntry<bool> secretsEnabled;
         private ConfigEntry<bool> secretsNeedScroll;
         private ConfigEntry<bool> secretsLogChests;
         private ConfigEntry<float> scrollChance;
         private ConfigEntry<int> scrollPrice;
-        internal static readonly List<SecretLoot> LootTable;
-        internal static readonly List<SecretTrade> TradeTable;
         internal static int UndeadEffectHash;
-        internal static float UndeadBonus;
         internal static bool AllowSecretLearn;
-        internal static bool NeedScroll;
         internal static bool LogChests;
-        internal static float ScrollChanceValue;
         internal static VikingFoodPlus Self;
 
         // --- victory feasts -------------------------------------------------
@@ -436,12 +406,7 @@ namespace VikingFoodPlus
         private ConfigEntry<bool> victoryTrophy;
         private Harmony harmony;
         private const float VictoryBuffDuration = 1800f;
-        private static readonly Dictionary<string, float[]> TrophyDefaults;
-        internal static readonly VictorySpec[] Victories;
-        internal static readonly Dictionary<string, VictorySpec> VictoryByEatItem;
         internal static int VictoryFireHash;
         internal static int VictoryQueenHash;
-        internal static bool VictoryShowMessage;
-        internal static bool VictoryNeedKill;
     }
 }
