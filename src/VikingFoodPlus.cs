@@ -11,7 +11,6 @@ using HarmonyLib;
 using Jotunn.Configs;
 using Jotunn.Entities;
 using Jotunn.Extensions;
-using Jotunn.GUI;
 using Jotunn.Managers;
 using Jotunn.Utils;
 using UnityEngine;

@@ -1,0 +1,60 @@
+// Test-Host: startet das Plugin wie der Beispiel-Host (BepInEx-Ersatz, Spielstart, Frames), jedes Mal in einer frischen Welt.
+using System;
+using System.Collections;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace VikingFoodPlus.Tests
+{
+    internal static class Host
+    {
+        internal static string ConfigFile { get { return Path.Combine(BepInEx.Paths.ConfigPath, "de.vikingfoodplus.mod.cfg"); } }
+
+        // Laedt das Plugin in einem neuen Prozess-Zustand; config: Zeilen "Abschnitt|Schluessel|Wert", die vor dem Laden in der .cfg stehen.
+        internal static VikingFoodPlus Load(string language = "English", params string[] config)
+        {
+            new HarmonyLib.Harmony("tests").UnpatchAll(VikingFoodPlus.Guid);
+            ClearRegistrations();
+            EngineLoop.Reset();
+            BepInEx.Paths.BepInExRootPath = Path.Combine(Path.GetTempPath(), "vfp-tests", Guid.NewGuid().ToString("N"), "BepInEx");
+            if (config.Length > 0)
+            {
+                Directory.CreateDirectory(BepInEx.Paths.ConfigPath);
+                File.WriteAllLines(ConfigFile, config.Select(c => c.Split('|')).GroupBy(c => c[0])
+                    .SelectMany(g => new[] { "[" + g.Key + "]" }.Concat(g.Select(c => c[1] + " = " + c[2]))));
+            }
+            var plugin = (VikingFoodPlus)BepInEx.Bootstrap.Chainloader.LoadPlugin(typeof(VikingFoodPlus));
+            GameStart.Run(language);
+            Frames(10);
+            return plugin;
+        }
+
+        internal static void Frames(int n, float dt = 0.02f)
+        {
+            for (int i = 0; i < n; i++) EngineLoop.Frame(dt);
+        }
+
+        internal static GameObject Prefab(string name) { return ZNetScene.instance.GetPrefab(name); }
+
+        internal static string[] Log { get { return BepInEx.Logging.Logger.History.ToArray(); } }
+
+        // Ein neuer Prozess haette diese beim Registrieren gefuellten Tabellen leer.
+        private static void ClearRegistrations()
+        {
+            Assembly asm = typeof(VikingFoodPlus).Assembly;
+            string[] fields = { "VikingFoodPlus.ScrollToSecret", "VikingFoodPlus.LootTable", "VikingFoodPlus.TradeTable", "VikingFoodPlus.VictoryByEatItem",
+                "FeedRules.ByName", "FeedRules.ById", "RecipeGroups.SecretItems", "RecipeGroups.VictoryItems" };
+            foreach (string f in fields)
+            {
+                string[] p = f.Split('.');
+                FieldInfo fi = asm.GetType("VikingFoodPlus." + p[0]).GetField(p[1], BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
+                ((IEnumerable)fi.GetValue(null)).GetType().GetMethod("Clear").Invoke(fi.GetValue(null), null);
+            }
+        }
+    }
+}
