@@ -84,6 +84,7 @@ internal static partial class VanillaPrefabs
 
         BuildPieces();
         BuildCreatures();
+        BuildSecrets();
 
         recipes = new List<Recipe>
         {
