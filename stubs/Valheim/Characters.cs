@@ -216,6 +216,7 @@ public partial class Player : Humanoid
     public void UpdateKnownRecipesList()
     {
         if (ObjectDB.instance == null) { return; }
+        UpdateSeasonalRecipes();
         foreach (Recipe r in ObjectDB.instance.m_recipes)
         {
             if (r != null && r.m_enabled && r.m_item != null && !IsRecipeKnown(r.m_item.m_itemData.m_shared.m_name)) { AddKnownRecipe(r); }

@@ -185,8 +185,8 @@ public partial class InventoryGui : MonoBehaviour
     private void UpdateRecipe(Player player, float dt)
     {
         Recipe r = m_selectedRecipe.Recipe;
-        // A running craft counts up to the craft duration.
-        if (m_craftTimer >= 0f) { m_craftTimer += dt; if (m_craftTimer > m_craftDuration) { m_craftTimer = -1f; } }
+        // A running craft counts up to the craft duration, then the item is made.
+        if (m_craftTimer >= 0f) { m_craftTimer += dt; if (m_craftTimer > m_craftDuration) { m_craftTimer = -1f; DoCrafting(player); } }
         foreach (RecipeDataPair p in m_availableRecipes)
         {
             Transform sel = p.InterfaceElement != null ? p.InterfaceElement.transform.Find("selected") : null;
