@@ -62,6 +62,7 @@ public partial class Character : MonoBehaviour
         SetHealth(GetHealth() - total);
         BaseAI ai = GetComponent<BaseAI>();
         if (ai != null) { ai.OnDamaged(total, attacker); }
+        if (IsDead()) { OnDeath(); }
     }
 
     public void Message(MessageHud.MessageType type, string msg, int amount = 0, Sprite icon = null, bool important = false)
@@ -150,6 +151,7 @@ public partial class Player : Humanoid
     {
         base.Update();
         UpdateFood(Time.deltaTime, false);
+        UpdateStats(Time.deltaTime);
     }
 
     public override bool IsPlayer() { return true; }

@@ -85,6 +85,7 @@ internal static partial class VanillaPrefabs
         BuildPieces();
         BuildCreatures();
         BuildSecrets();
+        BuildVictoryCreatures();
 
         recipes = new List<Recipe>
         {
