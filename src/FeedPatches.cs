@@ -184,7 +184,8 @@ namespace VikingFoodPlus
         {
             public static void Postfix(Tameable __instance, ItemDrop __0)
             {
-                VikingFoodPlus.FeedSpec spec = __0 != null ? FeedRules.FromItem(__0.m_itemData) : null;
+                // The last piece of a stack is already gone, so only the reference is checked.
+                VikingFoodPlus.FeedSpec spec = (object)__0 != null ? FeedRules.FromItem(__0.m_itemData) : null;
                 AnimalFeed af = __instance != null && spec != null ? __instance.GetComponent<AnimalFeed>() : null;
                 if (af != null)
                 {

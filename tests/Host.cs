@@ -48,7 +48,7 @@ namespace VikingFoodPlus.Tests
         {
             Assembly asm = typeof(VikingFoodPlus).Assembly;
             string[] fields = { "VikingFoodPlus.ScrollToSecret", "VikingFoodPlus.LootTable", "VikingFoodPlus.TradeTable", "VikingFoodPlus.VictoryByEatItem",
-                "FeedRules.ByName", "FeedRules.ById", "RecipeGroups.SecretItems", "RecipeGroups.VictoryItems" };
+                "FeedRules.ByName", "RecipeGroups.SecretItems", "RecipeGroups.VictoryItems" };
             foreach (string f in fields)
             {
                 string[] p = f.Split('.');

@@ -327,7 +327,7 @@ public partial class Tameable : MonoBehaviour
 
     private void Update()
     {
-        if (m_nview == null || !m_nview.IsValid() || !m_nview.IsOwner() || IsTamed() || IsHungry()) { return; }
+        if (m_nview == null || !m_nview.IsValid() || !m_nview.IsOwner() || IsTamed() || IsHungry() || !CanProgressTaming()) { return; }
         DecreaseRemainingTime(Time.deltaTime);
     }
 
