@@ -57,9 +57,11 @@ public partial class Character : MonoBehaviour
     {
         if (hit == null || IsDead()) { return; }
         Character attacker = hit.GetAttacker();
+        if (BlockAttack(hit, attacker)) { return; }
         m_seman.OnDamaged(hit, attacker);
         float total = hit.GetTotalDamage();
         SetHealth(GetHealth() - total);
+        AddStaggerDamage(total);
         BaseAI ai = GetComponent<BaseAI>();
         if (ai != null) { ai.OnDamaged(total, attacker); }
         if (IsDead()) { OnDeath(); }

@@ -32,6 +32,7 @@ public static partial class GameStart
         dbGo.SetActive(true);
 
         new GameObject("_ZoneSystem").AddComponent<ZoneSystem>();
+        new GameObject("_EnvMan").AddComponent<EnvMan>();
         Localization.instance = new Localization();
         Localization.instance.SetupLanguage(language);
 

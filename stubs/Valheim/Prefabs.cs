@@ -86,6 +86,7 @@ internal static partial class VanillaPrefabs
         BuildCreatures();
         BuildSecrets();
         BuildVictoryCreatures();
+        BuildOutdoors();
 
         recipes = new List<Recipe>
         {

@@ -108,6 +108,8 @@ public partial class Fermenter : MonoBehaviour
     {
         if (m_nview == null || !m_nview.IsValid()) { return; }
         UpdateCover(Time.deltaTime);
+        // Exposed to the sky the brew starts over.
+        if (GetStatus() == Status.Exposed) { m_nview.GetZDO().Set("StartTime", ZNet.instance.GetTime().Ticks); }
         Status status = GetStatus();
         if (m_topObject != null) { m_topObject.SetActive(status != Status.Empty); }
         if (m_fermentingObject != null) { m_fermentingObject.SetActive(status == Status.Fermenting || status == Status.Exposed); }

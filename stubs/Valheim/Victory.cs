@@ -92,7 +92,7 @@ public partial class Feast
         if (hold || player == null || m_foodItem == null) { return false; }
         ItemDrop.ItemData item = m_foodItem.m_itemData.Clone();
         item.m_dropPrefab = m_foodItem.gameObject;
-        if (!player.EatFood(item)) { return false; }
+        if ((item.m_shared.m_food > 0f || item.m_shared.m_foodStamina > 0f || item.m_shared.m_foodEitr > 0f) && !player.EatFood(item)) { return false; }
         if (item.m_shared.m_consumeStatusEffect != null) { player.GetSEMan().AddStatusEffect(item.m_shared.m_consumeStatusEffect, true); }
         m_eatEffect.Create(transform.position, transform.rotation);
         return true;

@@ -1,0 +1,225 @@
+// Plain stand-in of the game's actions at the table beside those of Crafting.cs and Victory.cs (eitr, skills, attacks with weapons, running, sneaking, dodging, blocking, stagger, picking up), written for this project.
+using System.Collections.Generic;
+using UnityEngine;
+
+public partial class Character
+{
+    public float m_staggerDamageFactor = 0.5f;
+    private float m_staggerDamage, m_staggerUntil = -1f;
+
+    protected virtual bool BlockAttack(HitData hit, Character attacker) { return false; }
+    public bool IsStaggering() { return Time.time < m_staggerUntil; }
+
+    // Damage builds up stagger; past a share of the maximum health the character staggers for a second.
+    public void AddStaggerDamage(float damage)
+    {
+        float add = damage;
+        m_seman.ModifyStagger(damage, ref add);
+        m_staggerDamage += Mathf.Max(0f, add);
+        if (m_staggerDamage >= m_staggerDamageFactor * GetMaxHealth()) { m_staggerDamage = 0f; m_staggerUntil = Time.time + 1f; }
+    }
+}
+
+public partial class Humanoid
+{
+    private bool m_drawing;
+
+    protected override void Update()
+    {
+        base.Update();
+        if (m_drawing) { m_attackDrawTime += Time.deltaTime; }
+        Player player = this as Player;
+        if (player != null) { player.UpdateEitr(Time.deltaTime); player.UpdateEnvStatusEffects(Time.deltaTime); }
+    }
+
+    // Holding the attack of a drawn weapon draws it; letting go starts over.
+    public void SetAttackDraw(bool hold)
+    {
+        m_drawing = hold;
+        if (!hold) { m_attackDrawTime = 0f; }
+    }
+
+    // Picking up a lying item into the inventory; the game knows it by its prefab name.
+    public bool Pickup(GameObject go)
+    {
+        ItemDrop drop = go != null ? go.GetComponent<ItemDrop>() : null;
+        if (drop == null) { return false; }
+        ItemDrop.ItemData item = drop.m_itemData.Clone();
+        item.m_dropPrefab = ObjectDB.instance.GetItemPrefab(Utils.GetPrefabName(go));
+        if (!m_inventory.AddItem(item)) { return false; }
+        Destroy(go);
+        return true;
+    }
+}
+
+public partial class Player
+{
+    public float m_eitrRegen = 2f, m_crouchSpeed = 2f;
+    public float m_runStaminaDrain = 10f, m_sneakStaminaDrain = 5f, m_dodgeStaminaUsage = 10f, m_blockStaminaDrain = 10f;
+    private float m_eitr;
+    private ItemDrop.ItemData m_rightItem;
+    private bool m_blocking;
+
+    public float GetEitr() { return Mathf.Min(m_eitr, GetMaxEitr()); }
+    public float GetMaxEitr() { float v = 0f; foreach (Food f in m_foods) { v += f.m_eitr; } return v; }
+    public void UseEitr(float v) { m_eitr = Mathf.Max(0f, GetEitr() - v); }
+
+    // Eitr refills each second as fast as the effects allow.
+    internal void UpdateEitr(float dt)
+    {
+        float mul = 1f;
+        m_seman.ModifyEitrRegen(ref mul);
+        m_eitr = Mathf.Min(GetMaxEitr(), GetEitr() + m_eitrRegen * mul * dt);
+    }
+
+    public void RaiseSkill(Skills.SkillType skill, float value = 1f)
+    {
+        float mul = 1f;
+        m_seman.ModifyRaiseSkill(skill, ref mul);
+        Skills skills = GetComponent<Skills>();
+        if (skills != null) { skills.RaiseSkill(skill, value * mul); }
+    }
+
+    public void EquipItem(ItemDrop.ItemData item) { if (m_inventory.ContainsItem(item)) { m_rightItem = item; } }
+    public ItemDrop.ItemData GetCurrentWeapon() { return m_rightItem; }
+    public void SetBlocking(bool blocking) { m_blocking = blocking; }
+
+    // An attack with the weapon in hand: its stamina and eitr are paid, then the target in reach is hit and the skill rises.
+    public bool StartAttack(Character target, bool secondaryAttack)
+    {
+        ItemDrop.ItemData weapon = m_rightItem;
+        if (weapon == null) { return false; }
+        Attack attack = weapon.m_shared.m_attack;
+        float stamina = attack.GetAttackStamina(this, weapon), eitr = attack.GetAttackEitr(this, weapon);
+        if (GetStamina() < stamina || GetEitr() < eitr) { return false; }
+        UseStamina(stamina);
+        UseEitr(eitr);
+        if (target != null && Vector3.Distance(target.transform.position, transform.position) <= attack.m_attackRange)
+        {
+            HitData hit = new HitData();
+            hit.m_damage = weapon.m_shared.m_damages;
+            hit.m_skill = weapon.m_shared.m_skillType;
+            hit.SetAttacker(this);
+            m_seman.ModifyAttack(hit.m_skill, ref hit);
+            target.Damage(hit);
+            RaiseSkill(hit.m_skill, 1f);
+        }
+        return true;
+    }
+
+    // Running or sneaking: moves at its speed and drains stamina for the time.
+    public bool Move(Vector3 dir, bool sneak, float dt)
+    {
+        float drain = (sneak ? m_sneakStaminaDrain : m_runStaminaDrain) * dt, use = drain;
+        if (sneak) { m_seman.ModifySneakStaminaUsage(drain, ref use); } else { m_seman.ModifyRunStaminaDrain(drain, ref use); }
+        if (GetStamina() < use) { return false; }
+        UseStamina(use);
+        float speed = m_crouchSpeed;
+        if (sneak) { m_seman.ApplyStatusEffectSpeedMods(ref speed); } else { speed = GetRunSpeed(); }
+        transform.position += dir.normalized * speed * dt;
+        return true;
+    }
+
+    public bool Dodge(Vector3 dir)
+    {
+        float use = m_dodgeStaminaUsage;
+        m_seman.ModifyDodgeStaminaUsage(m_dodgeStaminaUsage, ref use);
+        if (GetStamina() < use) { return false; }
+        UseStamina(use);
+        transform.position += dir.normalized * 3f;
+        return true;
+    }
+
+    // A raised shield takes the whole hit for its stamina.
+    protected override bool BlockAttack(HitData hit, Character attacker)
+    {
+        float use = m_blockStaminaDrain;
+        m_seman.ModifyBlockStaminaUsage(m_blockStaminaDrain, ref use);
+        if (!m_blocking || GetStamina() < use) { return false; }
+        UseStamina(use);
+        return true;
+    }
+}
+
+public partial class Skills
+{
+    public partial class Skill
+    {
+        public float m_level, m_accumulator;
+        public float GetNextLevelRequirement() { return (m_level + 1f) * 10f; }
+    }
+
+    private readonly Dictionary<SkillType, Skill> m_skillData = new Dictionary<SkillType, Skill>();
+
+    public Skill GetSkill(SkillType type)
+    {
+        Skill s;
+        if (!m_skillData.TryGetValue(type, out s)) { m_skillData[type] = s = new Skill(); }
+        return s;
+    }
+
+    public float GetSkillLevel(SkillType type) { return GetSkill(type).m_level; }
+
+    public void RaiseSkill(SkillType type, float factor = 1f)
+    {
+        Skill s = GetSkill(type);
+        s.m_accumulator += factor;
+        while (s.m_accumulator >= s.GetNextLevelRequirement()) { s.m_accumulator -= s.GetNextLevelRequirement(); s.m_level += 1f; }
+    }
+}
+
+public partial class Attack
+{
+    public float m_attackRange = 2.5f;
+}
+
+public partial class ItemDrop
+{
+    public partial class ItemData
+    {
+        public partial class SharedData
+        {
+            public Attack m_attack = new Attack();
+            public HitData.DamageTypes m_damages;
+            public Skills.SkillType m_skillType;
+        }
+    }
+}
+
+public partial class StatusEffect
+{
+    public virtual void ModifyEitrRegen(ref float eitrRegen) { }
+    public virtual void ModifyRaiseSkill(Skills.SkillType skill, ref float value) { }
+    public virtual void ModifyRunStaminaDrain(float baseDrain, ref float drain) { }
+    public virtual void ModifySneakStaminaUsage(float baseStaminaUse, ref float staminaUse) { }
+    public virtual void ModifyDodgeStaminaUsage(float baseStaminaUse, ref float staminaUse) { }
+    public virtual void ModifyBlockStaminaUsage(float baseStaminaUse, ref float staminaUse) { }
+    public virtual void ModifyStagger(float baseValue, ref float use) { }
+}
+
+public partial class SE_Stats
+{
+    public override void ModifyEitrRegen(ref float eitrRegen) { eitrRegen *= m_eitrRegenMultiplier; }
+    public override void ModifyRaiseSkill(Skills.SkillType skill, ref float value)
+    {
+        if (m_raiseSkill == skill || m_raiseSkill == Skills.SkillType.All) { value += m_raiseSkillModifier; }
+    }
+    public override void ModifyRunStaminaDrain(float baseDrain, ref float drain) { drain = Mathf.Max(0f, drain + baseDrain * m_runStaminaDrainModifier); }
+    public override void ModifySneakStaminaUsage(float baseStaminaUse, ref float staminaUse) { staminaUse = Mathf.Max(0f, staminaUse + baseStaminaUse * m_sneakStaminaUseModifier); }
+    public override void ModifyDodgeStaminaUsage(float baseStaminaUse, ref float staminaUse) { staminaUse = Mathf.Max(0f, staminaUse + baseStaminaUse * m_dodgeStaminaUseModifier); }
+    public override void ModifyBlockStaminaUsage(float baseStaminaUse, ref float staminaUse) { staminaUse = Mathf.Max(0f, staminaUse + baseStaminaUse * m_blockStaminaUseModifier); }
+    public override void ModifyStagger(float baseValue, ref float use) { use += baseValue * m_staggerModifier; }
+}
+
+public partial class SEMan
+{
+    public static readonly int s_statusEffectRested = "Rested".GetStableHashCode();
+
+    public void ModifyEitrRegen(ref float eitrRegen) { foreach (StatusEffect se in m_statusEffects) { se.ModifyEitrRegen(ref eitrRegen); } }
+    public void ModifyRaiseSkill(Skills.SkillType skill, ref float value) { foreach (StatusEffect se in m_statusEffects) { se.ModifyRaiseSkill(skill, ref value); } }
+    public void ModifyRunStaminaDrain(float baseDrain, ref float drain) { foreach (StatusEffect se in m_statusEffects) { se.ModifyRunStaminaDrain(baseDrain, ref drain); } }
+    public void ModifySneakStaminaUsage(float baseUse, ref float use) { foreach (StatusEffect se in m_statusEffects) { se.ModifySneakStaminaUsage(baseUse, ref use); } }
+    public void ModifyDodgeStaminaUsage(float baseUse, ref float use) { foreach (StatusEffect se in m_statusEffects) { se.ModifyDodgeStaminaUsage(baseUse, ref use); } }
+    public void ModifyBlockStaminaUsage(float baseUse, ref float use) { foreach (StatusEffect se in m_statusEffects) { se.ModifyBlockStaminaUsage(baseUse, ref use); } }
+    public void ModifyStagger(float baseValue, ref float use) { foreach (StatusEffect se in m_statusEffects) { se.ModifyStagger(baseValue, ref use); } }
+}
