@@ -78,8 +78,8 @@ namespace VikingFoodPlus
                     try { TimeField.SetValue(wet, wet.m_ttl + 1f); } catch (System.Exception) { }
                 }
             }
-            // Group: Resting-Zeit schneller vorruecken (nur das erste Faesschen, der Bonus zaehlt einmal)
-            if (Group && VikingFoodPlus.RestBonus > 0f && TimeField != null && seman.GetStatusEffects().Find(s => s is SE_VFPDrink && ((SE_VFPDrink)s).Group) == this)
+            // Group: Resting-Zeit schneller vorruecken
+            if (Group && VikingFoodPlus.RestBonus > 0f && TimeField != null)
             {
                 StatusEffect resting = seman.GetStatusEffect(SEMan.s_statusEffectResting);
                 if (resting != null)

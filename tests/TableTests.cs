@@ -286,17 +286,17 @@ namespace VikingFoodPlus.Tests
             for (int i = 0; i < 4; i++) { Use(NewPlayer(ship.transform.position + new Vector3(0.5f, 0.5f, i - 2f)), "VFP_Keg_Rower"); }
             Assert.Equal(1.12f, sail() / plain, 3);
 
-            // Rast am Kesselfeuer: mit zwei Faesschen (RestBonus 0.5, nicht doppelt) nach gut 13 s ausgeruht, ohne nach 20 s
+            // Rast am Kesselfeuer: jedes der zwei Faesschen gibt RestBonus 0.5, ausgeruht nach gut 10 s, ohne nach 20 s
             P.SetControlledShip(null);
             Place("VFP_RuneCauldron", new Vector3(0f, 0f, -40f), "Hammer");
             P.transform.position = new Vector3(1.5f, 0f, -40f);
             other.transform.position = new Vector3(-1.5f, 0f, -40f);
-            Host.Frames(24, 0.5f);
+            Host.Frames(18, 0.5f);
             Assert.Null(Effect(P, "Rested"));
             Host.Frames(6, 0.5f);
             Assert.NotNull(Effect(P, "Rested"));
             Assert.Null(Effect(other, "Rested"));
-            Host.Frames(14, 0.5f);
+            Host.Frames(20, 0.5f);
             Assert.NotNull(Effect(other, "Rested"));
         }
 
