@@ -172,26 +172,13 @@ namespace BepInEx.Configuration
         public string ConfigFilePath { get; }
         public bool SaveOnConfigSet { get; set; } = true;
         public event EventHandler<SettingChangedEventArgs> SettingChanged;
-        public event EventHandler ConfigReloaded;
 
-        public ConfigFile(string configPath, bool saveOnInit) : this(configPath, saveOnInit, null) { }
         public ConfigFile(string configPath, bool saveOnInit, BepInPlugin ownerMetadata)
         {
             ConfigFilePath = Path.GetFullPath(configPath);
             m_Owner = ownerMetadata;
             if (File.Exists(ConfigFilePath)) Reload();
             else if (saveOnInit) Save();
-        }
-
-        public int Count { get { return m_Entries.Count; } }
-        public ICollection<ConfigDefinition> Keys { get { return m_Order.ToArray(); } }
-        public ConfigEntryBase this[ConfigDefinition key] { get { return m_Entries[key]; } }
-        public ConfigEntryBase this[string section, string key] { get { return m_Entries[new ConfigDefinition(section, key)]; } }
-        public bool ContainsKey(ConfigDefinition key) { return m_Entries.ContainsKey(key); }
-        public bool TryGetEntry<T>(string section, string key, out ConfigEntry<T> entry)
-        {
-            entry = m_Entries.TryGetValue(new ConfigDefinition(section, key), out var e) ? e as ConfigEntry<T> : null;
-            return entry != null;
         }
 
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description)
@@ -240,7 +227,6 @@ namespace BepInEx.Configuration
                 }
             }
             finally { m_NoSave = was; }
-            ConfigReloaded?.Invoke(this, EventArgs.Empty);
         }
 
         // Writes every bound entry (and values of the file not bound yet) grouped by section.

@@ -24,7 +24,7 @@ namespace BepInEx
     }
 
     [Flags]
-    public enum DependencyFlags { HardDependency = 1, SoftDependency = 2 }
+    public enum DependencyFlags { HardDependency = 1 }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public class BepInDependency : Attribute
@@ -56,7 +56,6 @@ namespace BepInEx
             set { s_Root = value; }
         }
         public static string ConfigPath { get { return Path.Combine(BepInExRootPath, "config"); } }
-        public static string PluginPath { get { return Path.Combine(BepInExRootPath, "plugins"); } }
     }
 
     // The plugin gets its metadata, log source and config file when it is made, so they exist in Awake.
@@ -117,7 +116,7 @@ namespace BepInEx.Bootstrap
 namespace BepInEx.Logging
 {
     [Flags]
-    public enum LogLevel { None = 0, Fatal = 1, Error = 2, Warning = 4, Message = 8, Info = 16, Debug = 32, All = 63 }
+    public enum LogLevel { Error = 2, Warning = 4, Info = 16 }
 
     public static class Logger
     {
@@ -148,11 +147,8 @@ namespace BepInEx.Logging
         public string SourceName { get; }
         public ManualLogSource(string sourceName) { SourceName = sourceName; }
         public void Log(LogLevel level, object data) { Logger.Write(level, SourceName, data); }
-        public void LogFatal(object data) { Log(LogLevel.Fatal, data); }
         public void LogError(object data) { Log(LogLevel.Error, data); }
         public void LogWarning(object data) { Log(LogLevel.Warning, data); }
-        public void LogMessage(object data) { Log(LogLevel.Message, data); }
         public void LogInfo(object data) { Log(LogLevel.Info, data); }
-        public void LogDebug(object data) { Log(LogLevel.Debug, data); }
     }
 }

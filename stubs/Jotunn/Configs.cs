@@ -19,8 +19,6 @@ namespace Jotunn.Configs
         public int AmountPerLevel { get; set; }
         public bool Recover { get; set; }
 
-        public RequirementConfig() { }
-
         public RequirementConfig(string item, int amount = 1, int amountPerLevel = 0, bool recover = false)
         {
             Item = item;

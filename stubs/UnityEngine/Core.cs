@@ -16,8 +16,6 @@ namespace UnityEngine
     {
         public Type m_Type0, m_Type1, m_Type2;
         public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2) : this(requiredComponent) { m_Type1 = requiredComponent2; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3) : this(requiredComponent, requiredComponent2) { m_Type2 = requiredComponent3; }
     }
 
     public class Object
@@ -33,7 +31,6 @@ namespace UnityEngine
         public string name { get { return GetName(); } set { SetName(value); } }
         internal virtual string GetName() { return m_Name; }
         internal virtual void SetName(string value) { m_Name = value ?? ""; }
-        public int GetInstanceID() { return m_InstanceID; }
         public override int GetHashCode() { return m_InstanceID; }
         public override bool Equals(object other) { return other is Object o ? Same(this, o) : other == null && IsNull(this); }
         public override string ToString() { return name + " (" + GetType().FullName + ")"; }
@@ -46,7 +43,6 @@ namespace UnityEngine
         }
         public static bool operator ==(Object x, Object y) { return Same(x, y); }
         public static bool operator !=(Object x, Object y) { return !Same(x, y); }
-        public static implicit operator bool(Object exists) { return !IsNull(exists); }
 
         // Copy of an asset (no GameObject/Component); engine assets with inner state override it.
         internal virtual Object CloneObject()
@@ -56,25 +52,13 @@ namespace UnityEngine
             return copy;
         }
 
-        public static Object Instantiate(Object original) { return Engine.Clone(original, null, true, null, null); }
-        public static Object Instantiate(Object original, Transform parent) { return Engine.Clone(original, parent, false, null, null); }
-        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) { return Engine.Clone(original, parent, instantiateInWorldSpace, null, null); }
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return Engine.Clone(original, null, true, position, rotation); }
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) { return Engine.Clone(original, parent, true, position, rotation); }
         public static T Instantiate<T>(T original) where T : Object { return (T)Engine.Clone(original, null, true, null, null); }
         public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Engine.Clone(original, parent, false, null, null); }
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object { return (T)Engine.Clone(original, parent, worldPositionStays, null, null); }
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)Engine.Clone(original, null, true, position, rotation); }
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object { return (T)Engine.Clone(original, parent, true, position, rotation); }
 
         public static void Destroy(Object obj) { Engine.Destroy(obj); }
-        public static void Destroy(Object obj, float t)
-        {
-            if (t <= 0f) Engine.Destroy(obj);
-            else Engine.s_Timers.Add(new Engine.Timer { Target = obj, Due = Time.time + t });
-        }
         public static void DestroyImmediate(Object obj) { Engine.Destroy(obj); }
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) { Engine.Destroy(obj); }
         public static void DontDestroyOnLoad(Object target) { }
     }
 
@@ -93,10 +77,8 @@ namespace UnityEngine
         }
 
         public Transform transform { get { return (Transform)m_Components[0]; } }
-        public GameObject gameObject { get { return this; } }
         public int layer { get { return m_Layer; } set { m_Layer = value; } }
         public string tag { get { return m_Tag; } set { m_Tag = value ?? "Untagged"; } }
-        public bool CompareTag(string tag) { return m_Tag == tag; }
         public bool activeSelf { get { return m_ActiveSelf; } }
         public bool activeInHierarchy
         {
@@ -166,20 +148,12 @@ namespace UnityEngine
             foreach (var c in m_Components) if (!c.m_Destroyed && type.IsInstanceOfType(c)) return c;
             return null;
         }
-        public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
         public T[] GetComponents<T>()
         {
             var res = new List<T>();
             foreach (var c in m_Components) if (!c.m_Destroyed && c is T t) res.Add(t);
             return res.ToArray();
         }
-        public Component[] GetComponents(Type type)
-        {
-            var res = new List<Component>();
-            foreach (var c in m_Components) if (!c.m_Destroyed && type.IsInstanceOfType(c)) res.Add(c);
-            return res.ToArray();
-        }
-        public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
         public T[] GetComponentsInChildren<T>(bool includeInactive)
         {
             var res = new List<T>();
@@ -198,7 +172,6 @@ namespace UnityEngine
             var all = GetComponentsInChildren<T>(includeInactive);
             return all.Length > 0 ? all[0] : default(T);
         }
-        public T[] GetComponentsInParent<T>() { return GetComponentsInParent<T>(false); }
         public T[] GetComponentsInParent<T>(bool includeInactive)
         {
             var res = new List<T>();
@@ -222,26 +195,16 @@ namespace UnityEngine
 
         public GameObject gameObject { get { return m_GameObject; } }
         public Transform transform { get { return m_GameObject != null ? m_GameObject.transform : null; } }
-        public string tag { get { return m_GameObject.tag; } set { m_GameObject.tag = value; } }
-        public bool CompareTag(string tag) { return m_GameObject.CompareTag(tag); }
         internal override string GetName() { return m_GameObject != null ? m_GameObject.name : base.GetName(); }
         internal override void SetName(string value) { if (m_GameObject != null) m_GameObject.name = value; else base.SetName(value); }
         // Engine parts (particles, audio) react to their object becoming active or inactive.
         internal virtual void OnEngineActive(bool active) { }
 
         public T GetComponent<T>() { return m_GameObject.GetComponent<T>(); }
-        public Component GetComponent(Type type) { return m_GameObject.GetComponent(type); }
-        public bool TryGetComponent<T>(out T component) { return m_GameObject.TryGetComponent(out component); }
         public T[] GetComponents<T>() { return m_GameObject.GetComponents<T>(); }
-        public Component[] GetComponents(Type type) { return m_GameObject.GetComponents(type); }
         public T GetComponentInChildren<T>() { return m_GameObject.GetComponentInChildren<T>(false); }
-        public T GetComponentInChildren<T>(bool includeInactive) { return m_GameObject.GetComponentInChildren<T>(includeInactive); }
-        public T[] GetComponentsInChildren<T>() { return m_GameObject.GetComponentsInChildren<T>(false); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return m_GameObject.GetComponentsInChildren<T>(includeInactive); }
         public T GetComponentInParent<T>() { return m_GameObject.GetComponentInParent<T>(false); }
-        public T GetComponentInParent<T>(bool includeInactive) { return m_GameObject.GetComponentInParent<T>(includeInactive); }
-        public T[] GetComponentsInParent<T>() { return m_GameObject.GetComponentsInParent<T>(false); }
-        public T[] GetComponentsInParent<T>(bool includeInactive) { return m_GameObject.GetComponentsInParent<T>(includeInactive); }
     }
 
     public class Transform : Component, IEnumerable
@@ -257,7 +220,6 @@ namespace UnityEngine
         public Vector3 localPosition { get { return GetLocalPosition(); } set { SetLocalPosition(value); } }
         public Quaternion localRotation { get { return m_LocalRotation; } set { m_LocalRotation = value; } }
         public Vector3 localScale { get { return m_LocalScale; } set { m_LocalScale = value; } }
-        public Vector3 localEulerAngles { get { return m_LocalRotation.eulerAngles; } set { m_LocalRotation = Quaternion.Euler(value); } }
         public Vector3 position
         {
             get { return m_Parent == null ? localPosition : m_Parent.TransformPoint(localPosition); }
@@ -268,19 +230,13 @@ namespace UnityEngine
             get { return m_Parent == null ? m_LocalRotation : m_Parent.rotation * m_LocalRotation; }
             set { m_LocalRotation = m_Parent == null ? value : Quaternion.Inverse(m_Parent.rotation) * value; }
         }
-        public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
         public Vector3 lossyScale { get { return m_Parent == null ? m_LocalScale : Vector3.Scale(m_Parent.lossyScale, m_LocalScale); } }
         public Vector3 forward { get { return rotation * Vector3.forward; } }
-        public Vector3 up { get { return rotation * Vector3.up; } }
-        public Vector3 right { get { return rotation * Vector3.right; } }
 
         public Transform parent { get { return m_Parent; } set { SetParent(value, true); } }
-        public Transform root { get { var t = this; while (t.m_Parent != null) t = t.m_Parent; return t; } }
         public int childCount { get { return m_Children.Count; } }
-        public Transform GetChild(int index) { return m_Children[index]; }
         public IEnumerator GetEnumerator() { return m_Children.ToArray().GetEnumerator(); }
         public bool IsChildOf(Transform parent) { for (var t = this; t != null; t = t.m_Parent) if (t == parent) return true; return false; }
-        public int GetSiblingIndex() { return m_Parent != null ? m_Parent.m_Children.IndexOf(this) : 0; }
         public void SetSiblingIndex(int index)
         {
             if (m_Parent == null) return;
@@ -288,10 +244,8 @@ namespace UnityEngine
             list.Remove(this);
             list.Insert(Math.Max(0, Math.Min(index, list.Count)), this);
         }
-        public void SetAsFirstSibling() { SetSiblingIndex(0); }
         public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
 
-        public void SetParent(Transform parent) { SetParent(parent, true); }
         public void SetParent(Transform parent, bool worldPositionStays)
         {
             if (parent != null && parent.IsChildOf(this)) { Debug.LogError("SetParent: a transform cannot be its own ancestor"); return; }
@@ -323,8 +277,6 @@ namespace UnityEngine
             if (m_Parent != null) p = m_Parent.InverseTransformPoint(p);
             return Engine.Div(Quaternion.Inverse(m_LocalRotation) * (p - localPosition), m_LocalScale);
         }
-        public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
-        public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
 
         // Path "a/b/c" through direct children, first match per step.
         public Transform Find(string n)
@@ -385,9 +337,8 @@ namespace UnityEngine
                 if (o is GameObject go && go.transform.m_Parent == null) Engine.CollectLive(go, live);
             foreach (var mb in live)
                 if (mb.m_OnEnabled && !mb.m_Destroyed && !mb.m_Started) { mb.m_Started = true; Engine.Send(mb, "Start"); }
-            foreach (var msg in new[] { "FixedUpdate", "Update", null, "LateUpdate" })
+            foreach (var msg in new[] { "FixedUpdate", "Update", "LateUpdate" })
             {
-                if (msg == null) { Engine.RunTimers(); continue; }
                 foreach (var mb in live)
                     if (mb.m_OnEnabled && mb.m_Started && !mb.m_Destroyed) Engine.Send(mb, msg);
             }
@@ -399,7 +350,6 @@ namespace UnityEngine
                 if (o is GameObject go && go.transform.m_Parent == null) Engine.Destroy(go);
             foreach (var o in Object.s_All.ToArray()) o.m_Destroyed = true;
             Object.s_All.Clear();
-            Engine.s_Timers.Clear();
             Time.time = 0f;
             Time.deltaTime = 0f;
             Time.frameCount = 0;
@@ -410,14 +360,10 @@ namespace UnityEngine
 
     public static class Time
     {
-        static readonly System.Diagnostics.Stopwatch s_Clock = System.Diagnostics.Stopwatch.StartNew();
         public static float time { get; internal set; }
         public static float deltaTime { get; internal set; }
-        public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; internal set; }
-        public static float fixedTime { get { return time; } }
-        public static float realtimeSinceStartup { get { return (float)s_Clock.Elapsed.TotalSeconds; } }
     }
 
     public static class Random
@@ -425,8 +371,6 @@ namespace UnityEngine
         static System.Random s_Rng = new System.Random(0);
         public static void InitState(int seed) { s_Rng = new System.Random(seed); }
         public static float value { get { return (float)s_Rng.NextDouble(); } }
-        public static float Range(float minInclusive, float maxInclusive) { return minInclusive + (maxInclusive - minInclusive) * value; }
-        public static int Range(int minInclusive, int maxExclusive) { return maxExclusive <= minInclusive ? minInclusive : s_Rng.Next(minInclusive, maxExclusive); }
     }
 
     public enum LogType { Error, Assert, Warning, Log, Exception }
@@ -435,7 +379,6 @@ namespace UnityEngine
     {
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
         public static event LogCallback logMessageReceived;
-        public static bool isPlaying { get { return true; } }
         internal static void Log(LogType type, object message)
         {
             string text = message == null ? "Null" : message.ToString();
@@ -447,14 +390,9 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static void Log(object message) { Application.Log(LogType.Log, message); }
-        public static void Log(object message, Object context) { Log(message); }
         public static void LogWarning(object message) { Application.Log(LogType.Warning, message); }
-        public static void LogWarning(object message, Object context) { LogWarning(message); }
         public static void LogError(object message) { Application.Log(LogType.Error, message); }
-        public static void LogError(object message, Object context) { LogError(message); }
         public static void LogException(Exception exception) { Application.Log(LogType.Exception, exception); }
-        public static void LogException(Exception exception, Object context) { LogException(exception); }
     }
 
     public static class Resources
@@ -465,19 +403,11 @@ namespace UnityEngine
             foreach (var o in Object.s_All.ToArray()) if (!o.m_Destroyed && o is T t) res.Add(t);
             return res.ToArray();
         }
-        public static Object[] FindObjectsOfTypeAll(Type type)
-        {
-            var res = new List<Object>();
-            foreach (var o in Object.s_All.ToArray()) if (!o.m_Destroyed && type.IsInstanceOfType(o)) res.Add(o);
-            return res.ToArray();
-        }
     }
 
-    // The engine's inner work: creation, messages, activation, copies, destruction, timers.
+    // The engine's inner work: creation, messages, activation, copies, destruction.
     internal static class Engine
     {
-        internal sealed class Timer { public Object Target; public float Due; }
-        internal static readonly List<Timer> s_Timers = new List<Timer>();
         static readonly Dictionary<(Type, string), MethodInfo> s_Methods = new Dictionary<(Type, string), MethodInfo>();
         static readonly Dictionary<Type, FieldInfo[]> s_Fields = new Dictionary<Type, FieldInfo[]>();
         static readonly object Skip = new object();
@@ -557,13 +487,6 @@ namespace UnityEngine
             if (go.m_Destroyed || !go.m_ActiveSelf) return;
             foreach (var c in go.m_Components) if (c is MonoBehaviour mb && mb.m_OnEnabled) live.Add(mb);
             foreach (var ch in go.transform.m_Children.ToArray()) CollectLive(ch.m_GameObject, live);
-        }
-
-        // Objects given to Destroy(obj, t) go when their time has come.
-        internal static void RunTimers()
-        {
-            foreach (var t in s_Timers.ToArray())
-                if (t.Due <= Time.time) { s_Timers.Remove(t); Destroy(t.Target); }
         }
 
         // ---- destruction ----

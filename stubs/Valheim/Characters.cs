@@ -6,7 +6,7 @@ using UnityEngine;
 
 public partial class Character : MonoBehaviour
 {
-    public enum Faction { Players, AnimalsVeg, ForestMonsters, Undead, Demon, MountainMonsters, SeaMonsters, PlainsMonsters, Boss, MistlandsMonsters, Dverger, PlayerSpawned }
+    public enum Faction { Players, AnimalsVeg, ForestMonsters, Undead, Demon, MountainMonsters, SeaMonsters, PlainsMonsters, Boss, MistlandsMonsters }
 
     public string m_name = "";
     public Faction m_faction = Faction.AnimalsVeg;
@@ -57,7 +57,6 @@ public partial class Character : MonoBehaviour
     {
         if (hit == null || IsDead()) { return; }
         Character attacker = hit.GetAttacker();
-        if (BlockAttack(hit, attacker)) { return; }
         m_seman.OnDamaged(hit, attacker);
         float total = hit.GetTotalDamage();
         SetHealth(GetHealth() - total);

@@ -77,7 +77,7 @@ public partial class Localization
 
 public partial class MessageHud : MonoBehaviour
 {
-    public enum MessageType { TopLeft = 1, Center = 2 }
+    public enum MessageType { Center = 2 }
 
     public static MessageHud instance { get; internal set; }
     // The texts shown, in order.
@@ -129,7 +129,6 @@ public partial class InventoryGui : MonoBehaviour
         if (m_visible && Player.m_localPlayer != null) { UpdateRecipe(Player.m_localPlayer, Time.deltaTime); }
     }
 
-    public bool IsVisible() { return m_visible; }
     public bool InCraftTab() { return true; }
 
     public void Show()
@@ -137,8 +136,6 @@ public partial class InventoryGui : MonoBehaviour
         m_visible = true;
         UpdateCraftingPanel(true);
     }
-
-    public void Hide() { m_visible = false; }
 
     // The known enabled recipes made at the player's current station (of a high enough level).
     [MethodImpl(MethodImplOptions.NoInlining)]

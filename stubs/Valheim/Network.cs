@@ -16,13 +16,11 @@ public partial class ZNet : MonoBehaviour
     public long GetUID() { return m_uid; }
     public double GetTimeSeconds() { return m_netTime; }
     public DateTime GetTime() { return new DateTime(2000, 1, 1).AddSeconds(m_netTime); }
-    public void SetNetTime(double time) { m_netTime = time; }
     internal static long LocalUID() { return instance != null ? instance.GetUID() : 0L; }
 }
 
 public partial struct ZDOID
 {
-    public static readonly ZDOID None = new ZDOID(0L, 0u);
     public long m_userID;
     public uint m_id;
     public ZDOID(long userID, uint id) { m_userID = userID; m_id = id; }
@@ -38,7 +36,6 @@ public partial class ZDO
     public ZDO(long owner) { m_owner = owner; m_uid = new ZDOID(owner, s_nextId++); }
     public bool IsOwner() { return m_owner == ZNet.LocalUID(); }
     public long GetOwner() { return m_owner; }
-    public void SetOwner(long owner) { m_owner = owner; }
 
     private T Get<T>(string name, T defaultValue) { object o; return m_values.TryGetValue(name, out o) && o is T ? (T)o : defaultValue; }
     public string GetString(string name, string defaultValue = "") { return Get(name, defaultValue); }
@@ -116,7 +113,6 @@ public partial class ZoneSystem : MonoBehaviour
     private void Awake() { instance = this; }
     public bool GetGlobalKey(string name) { return m_globalKeys.Contains(name); }
     public void SetGlobalKey(string name) { m_globalKeys.Add(name); }
-    public void RemoveGlobalKey(string name) { m_globalKeys.Remove(name); }
 }
 
 public static partial class Utils

@@ -6,7 +6,7 @@ using UnityEngine;
 
 public partial class Piece : MonoBehaviour
 {
-    public enum PieceCategory { Misc = 0, Crafting = 1, BuildingWorkbench = 2, BuildingStonecutter = 3, Furniture = 4, Feasts = 5, All = 100 }
+    public enum PieceCategory { Crafting = 1, Feasts = 5 }
 
     [Serializable]
     public partial class Requirement
@@ -208,7 +208,6 @@ public partial class Switch : MonoBehaviour
     public TooltipCallback m_onHover;
 
     public bool Interact(Humanoid character, bool hold, bool alt) { return !hold && m_onUse != null && m_onUse(this, character, null); }
-    public bool UseItem(Humanoid user, ItemDrop.ItemData item) { return m_onUse != null && m_onUse(this, user, item); }
 
     public string GetHoverText()
     {

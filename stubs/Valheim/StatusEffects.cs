@@ -125,7 +125,7 @@ public partial class SEMan
 public partial class HitData
 {
     [Flags]
-    public enum DamageType { Damage = 1, Blunt = 2, Slash = 4, Pierce = 8, Chop = 16, Pickaxe = 32, Fire = 64, Frost = 128, Lightning = 256, Poison = 512, Spirit = 1024 }
+    public enum DamageType { Damage = 1, Blunt = 2, Slash = 4, Pierce = 8, Fire = 64, Frost = 128, Lightning = 256, Poison = 512, Spirit = 1024 }
 
     public enum DamageModifier { Normal, Resistant, Weak, Immune, Ignore, VeryResistant, VeryWeak, SlightlyResistant, SlightlyWeak }
 
@@ -165,8 +165,8 @@ public partial class Skills : MonoBehaviour
 {
     public enum SkillType
     {
-        None, Swords, Knives, Clubs, Polearms, Spears, Blocking, Axes, Bows, ElementalMagic, BloodMagic, Unarmed, Pickaxes,
-        WoodCutting, Crossbows, Jump = 100, Sneak, Run, Swim, Fishing, Cooking, Farming, Crafting, Ride, All = 999
+        None, Swords, Knives, Clubs, Polearms, Spears, Blocking, Axes, Bows, ElementalMagic,
+        Jump = 100, Sneak, Run, Swim, Fishing, Cooking, Farming, Crafting, All = 999
     }
 }
 
@@ -209,7 +209,7 @@ public partial class ZSFX : MonoBehaviour
 public partial class EffectArea : MonoBehaviour
 {
     [Flags]
-    public enum Type { None = 0, Heat = 1, Fire = 2, PlayerBase = 4, Burning = 8, NoMonsters = 16, WarmCozyArea = 32 }
+    public enum Type { None = 0, Heat = 1, Fire = 2, Burning = 8 }
 
     public Type m_type = Type.None;
 }

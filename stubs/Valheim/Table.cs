@@ -7,9 +7,6 @@ public partial class Character
     public float m_staggerDamageFactor = 0.5f;
     private float m_staggerDamage, m_staggerUntil = -1f;
 
-    protected virtual bool BlockAttack(HitData hit, Character attacker) { return false; }
-    public bool IsStaggering() { return Time.time < m_staggerUntil; }
-
     // Damage builds up stagger; past a share of the maximum health the character staggers for a second.
     public void AddStaggerDamage(float damage)
     {
@@ -54,11 +51,9 @@ public partial class Humanoid
 
 public partial class Player
 {
-    public float m_eitrRegen = 2f, m_crouchSpeed = 2f;
-    public float m_runStaminaDrain = 10f, m_sneakStaminaDrain = 5f, m_dodgeStaminaUsage = 10f, m_blockStaminaDrain = 10f;
+    public float m_eitrRegen = 2f;
     private float m_eitr;
     private ItemDrop.ItemData m_rightItem;
-    private bool m_blocking;
 
     public float GetEitr() { return Mathf.Min(m_eitr, GetMaxEitr()); }
     public float GetMaxEitr() { float v = 0f; foreach (Food f in m_foods) { v += f.m_eitr; } return v; }
@@ -81,8 +76,6 @@ public partial class Player
     }
 
     public void EquipItem(ItemDrop.ItemData item) { if (m_inventory.ContainsItem(item)) { m_rightItem = item; } }
-    public ItemDrop.ItemData GetCurrentWeapon() { return m_rightItem; }
-    public void SetBlocking(bool blocking) { m_blocking = blocking; }
 
     // An attack with the weapon in hand: its stamina and eitr are paid, then the target in reach is hit and the skill rises.
     public bool StartAttack(Character target, bool secondaryAttack)
@@ -106,39 +99,6 @@ public partial class Player
         }
         return true;
     }
-
-    // Running or sneaking: moves at its speed and drains stamina for the time.
-    public bool Move(Vector3 dir, bool sneak, float dt)
-    {
-        float drain = (sneak ? m_sneakStaminaDrain : m_runStaminaDrain) * dt, use = drain;
-        if (sneak) { m_seman.ModifySneakStaminaUsage(drain, ref use); } else { m_seman.ModifyRunStaminaDrain(drain, ref use); }
-        if (GetStamina() < use) { return false; }
-        UseStamina(use);
-        float speed = m_crouchSpeed;
-        if (sneak) { m_seman.ApplyStatusEffectSpeedMods(ref speed); } else { speed = GetRunSpeed(); }
-        transform.position += dir.normalized * speed * dt;
-        return true;
-    }
-
-    public bool Dodge(Vector3 dir)
-    {
-        float use = m_dodgeStaminaUsage;
-        m_seman.ModifyDodgeStaminaUsage(m_dodgeStaminaUsage, ref use);
-        if (GetStamina() < use) { return false; }
-        UseStamina(use);
-        transform.position += dir.normalized * 3f;
-        return true;
-    }
-
-    // A raised shield takes the whole hit for its stamina.
-    protected override bool BlockAttack(HitData hit, Character attacker)
-    {
-        float use = m_blockStaminaDrain;
-        m_seman.ModifyBlockStaminaUsage(m_blockStaminaDrain, ref use);
-        if (!m_blocking || GetStamina() < use) { return false; }
-        UseStamina(use);
-        return true;
-    }
 }
 
 public partial class Skills
@@ -157,8 +117,6 @@ public partial class Skills
         if (!m_skillData.TryGetValue(type, out s)) { m_skillData[type] = s = new Skill(); }
         return s;
     }
-
-    public float GetSkillLevel(SkillType type) { return GetSkill(type).m_level; }
 
     public void RaiseSkill(SkillType type, float factor = 1f)
     {
@@ -190,10 +148,6 @@ public partial class StatusEffect
 {
     public virtual void ModifyEitrRegen(ref float eitrRegen) { }
     public virtual void ModifyRaiseSkill(Skills.SkillType skill, ref float value) { }
-    public virtual void ModifyRunStaminaDrain(float baseDrain, ref float drain) { }
-    public virtual void ModifySneakStaminaUsage(float baseStaminaUse, ref float staminaUse) { }
-    public virtual void ModifyDodgeStaminaUsage(float baseStaminaUse, ref float staminaUse) { }
-    public virtual void ModifyBlockStaminaUsage(float baseStaminaUse, ref float staminaUse) { }
     public virtual void ModifyStagger(float baseValue, ref float use) { }
 }
 
@@ -204,10 +158,6 @@ public partial class SE_Stats
     {
         if (m_raiseSkill == skill || m_raiseSkill == Skills.SkillType.All) { value += m_raiseSkillModifier; }
     }
-    public override void ModifyRunStaminaDrain(float baseDrain, ref float drain) { drain = Mathf.Max(0f, drain + baseDrain * m_runStaminaDrainModifier); }
-    public override void ModifySneakStaminaUsage(float baseStaminaUse, ref float staminaUse) { staminaUse = Mathf.Max(0f, staminaUse + baseStaminaUse * m_sneakStaminaUseModifier); }
-    public override void ModifyDodgeStaminaUsage(float baseStaminaUse, ref float staminaUse) { staminaUse = Mathf.Max(0f, staminaUse + baseStaminaUse * m_dodgeStaminaUseModifier); }
-    public override void ModifyBlockStaminaUsage(float baseStaminaUse, ref float staminaUse) { staminaUse = Mathf.Max(0f, staminaUse + baseStaminaUse * m_blockStaminaUseModifier); }
     public override void ModifyStagger(float baseValue, ref float use) { use += baseValue * m_staggerModifier; }
 }
 
@@ -217,9 +167,5 @@ public partial class SEMan
 
     public void ModifyEitrRegen(ref float eitrRegen) { foreach (StatusEffect se in m_statusEffects) { se.ModifyEitrRegen(ref eitrRegen); } }
     public void ModifyRaiseSkill(Skills.SkillType skill, ref float value) { foreach (StatusEffect se in m_statusEffects) { se.ModifyRaiseSkill(skill, ref value); } }
-    public void ModifyRunStaminaDrain(float baseDrain, ref float drain) { foreach (StatusEffect se in m_statusEffects) { se.ModifyRunStaminaDrain(baseDrain, ref drain); } }
-    public void ModifySneakStaminaUsage(float baseUse, ref float use) { foreach (StatusEffect se in m_statusEffects) { se.ModifySneakStaminaUsage(baseUse, ref use); } }
-    public void ModifyDodgeStaminaUsage(float baseUse, ref float use) { foreach (StatusEffect se in m_statusEffects) { se.ModifyDodgeStaminaUsage(baseUse, ref use); } }
-    public void ModifyBlockStaminaUsage(float baseUse, ref float use) { foreach (StatusEffect se in m_statusEffects) { se.ModifyBlockStaminaUsage(baseUse, ref use); } }
     public void ModifyStagger(float baseValue, ref float use) { foreach (StatusEffect se in m_statusEffects) { se.ModifyStagger(baseValue, ref use); } }
 }
