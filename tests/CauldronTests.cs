@@ -34,6 +34,7 @@ namespace VikingFoodPlus.Tests
         // Oeffnet das Kochfenster an der Station: die angebotenen Zeilen (Rezept, Zeile).
         private static (Recipe recipe, GameObject row)[] Rows(GameObject station)
         {
+            Host.HadMaterials(Utils.GetPrefabName(station));
             station.GetComponent<CraftingStation>().Interact(Me, false, false);
             var list = (IList)typeof(InventoryGui).GetField("m_availableRecipes", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(InventoryGui.instance);
             return list.Cast<InventoryGui.RecipeDataPair>().Select(p => (p.Recipe, p.InterfaceElement)).ToArray();

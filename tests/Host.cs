@@ -39,6 +39,14 @@ namespace VikingFoodPlus.Tests
             for (int i = 0; i < n; i++) EngineLoop.Frame(dt);
         }
 
+        // Der Spieler hatte je ein Stueck jeder Zutat der Rezepte dieser Station schon im Inventar (aufgehoben und wieder abgelegt).
+        internal static void HadMaterials(string station)
+        {
+            Inventory inv = Player.m_localPlayer.GetInventory();
+            foreach (Piece.Requirement q in ObjectDB.instance.m_recipes.Where(r => r.m_craftingStation != null && r.m_craftingStation.name == station).SelectMany(r => r.m_resources))
+                if (inv.AddItem(q.m_resItem.gameObject, 1) != null) inv.RemoveItem(q.m_resItem.m_itemData.m_shared.m_name, 1);
+        }
+
         internal static GameObject Prefab(string name) { return ZNetScene.instance.GetPrefab(name); }
 
         internal static string[] Log { get { return BepInEx.Logging.Logger.History.ToArray(); } }

@@ -16,6 +16,7 @@ namespace VikingFoodPlus.Tests
             GameObject c = UnityEngine.Object.Instantiate(Host.Prefab(station), new Vector3(2f, 0f, 0f), Quaternion.identity);
             for (int i = 0; i < extensions.Length; i++)
                 UnityEngine.Object.Instantiate(Host.Prefab(extensions[i]), new Vector3(3f, 0f, i + 1f), Quaternion.identity);
+            Host.HadMaterials(station);
             Player.m_localPlayer.SetCraftingStation(c.GetComponent<CraftingStation>());
             InventoryGui.instance.Show();
             Host.Frames(1);

@@ -25,6 +25,7 @@ namespace VikingFoodPlus.Tests
         // Die Zeilen der Rezeptliste am Runenkessel (Gruppenkoepfe, Rezepte, "???").
         private static string[] CauldronRows()
         {
+            Host.HadMaterials("VFP_RuneCauldron");
             P.SetCraftingStation(Spawn<CraftingStation>("VFP_RuneCauldron"));
             InventoryGui.instance.Show();
             Host.Frames(1);
@@ -43,8 +44,10 @@ namespace VikingFoodPlus.Tests
         public void SecretStaysLockedUntilItsScrollIsRead()
         {
             Host.Load();
-            foreach (string ing in "MushroomYellow:4,Blueberries:5,DeerMeat:2,Dandelion:2".Split(','))
-                Give(ing.Split(':')[0], int.Parse(ing.Split(':')[1]));
+            // Der Spieler hat jede Zutat der Geheimgerichte im Inventar; ohne Rolle bleiben sie doch unbekannt.
+            Recipe[] secrets = ObjectDB.instance.m_recipes.Where(r => r.m_item.name.StartsWith("VFP_Secret_")).ToArray();
+            foreach (Piece.Requirement q in secrets.SelectMany(r => r.m_resources)) Give(q.m_resItem.name, q.m_amount);
+            Assert.All(secrets, r => Assert.True(P.HaveRequirements(r, false, 1)));
             string[] rows = CauldronRows();
             Assert.False(P.IsRecipeKnown("$vfp_secret_graveshroom"));
             Assert.Contains("▼ Secret recipes (0/7)", rows);

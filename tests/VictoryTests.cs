@@ -54,6 +54,7 @@ namespace VikingFoodPlus.Tests
             Player p = Player.m_localPlayer;
             InventoryGui gui = InventoryGui.instance;
             CraftingStation cauldron = Place("_HammerPieceTable", "VFP_RuneCauldron", new Vector3(0f, 0f, 3f)).GetComponent<CraftingStation>();
+            Host.HadMaterials("VFP_RuneCauldron");
             cauldron.Interact(p, false, false);
             Assert.Single(Rows(gui, "▼ Siegesmähler (0/8)"));
             int locked = Rows(gui, "   ???").Count;

@@ -131,6 +131,8 @@ public partial class Player : Humanoid
     [SerializeField] internal List<SeasonalItemGroup> m_seasonalItemGroups = new List<SeasonalItemGroup>();
     private List<Food> m_foods;
     private HashSet<string> m_knownRecipes;
+    // The item names the player has had in its inventory and the stations it has stood at.
+    private HashSet<string> m_knownMaterials, m_knownStations;
     private CraftingStation m_currentStation;
     private Ship m_controlledShip;
 
@@ -139,6 +141,9 @@ public partial class Player : Humanoid
         base.Awake();
         m_foods = new List<Food>();
         m_knownRecipes = new HashSet<string>();
+        m_knownMaterials = new HashSet<string>();
+        m_knownStations = new HashSet<string>();
+        m_inventory.m_onAdded = item => m_knownMaterials.Add(item.m_shared.m_name);
         s_players.Add(this);
     }
 
@@ -210,19 +215,24 @@ public partial class Player : Humanoid
     }
 
     public CraftingStation GetCurrentCraftingStation() { return m_currentStation; }
-    public void SetCraftingStation(CraftingStation station) { m_currentStation = station; }
+    public void SetCraftingStation(CraftingStation station) { m_currentStation = station; if (station != null) { m_knownStations.Add(station.m_name); } }
     public Ship GetControlledShip() { return m_controlledShip; }
     public void SetControlledShip(Ship ship) { m_controlledShip = ship; }
     public bool IsRecipeKnown(string name) { return m_knownRecipes.Contains(name); }
 
-    // Learns every enabled recipe of the game it does not know yet.
+    // Learns each enabled recipe it does not know yet whose materials it has had and whose station (if any) it has used.
     public void UpdateKnownRecipesList()
     {
         if (ObjectDB.instance == null) { return; }
         UpdateSeasonalRecipes();
         foreach (Recipe r in ObjectDB.instance.m_recipes)
         {
-            if (r != null && r.m_enabled && r.m_item != null && !IsRecipeKnown(r.m_item.m_itemData.m_shared.m_name)) { AddKnownRecipe(r); }
+            if (r != null && r.m_enabled && r.m_item != null && !IsRecipeKnown(r.m_item.m_itemData.m_shared.m_name)
+                && (r.m_craftingStation == null || m_knownStations.Contains(r.m_craftingStation.m_name))
+                && Array.TrueForAll(r.m_resources, q => q.m_resItem == null || m_knownMaterials.Contains(q.m_resItem.m_itemData.m_shared.m_name)))
+            {
+                AddKnownRecipe(r);
+            }
         }
     }
 

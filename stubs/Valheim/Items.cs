@@ -69,6 +69,8 @@ public partial class Inventory
     public string m_name;
     public int m_width, m_height;
     private readonly List<ItemDrop.ItemData> m_inventory = new List<ItemDrop.ItemData>();
+    // Told of every item that enters the inventory.
+    public Action<ItemDrop.ItemData> m_onAdded;
 
     public Inventory(string name, Sprite bkg, int w, int h) { m_name = name; m_width = w; m_height = h; }
     public List<ItemDrop.ItemData> GetAllItems() { return m_inventory; }
@@ -82,11 +84,13 @@ public partial class Inventory
                 && have.m_stack + item.m_stack <= have.m_shared.m_maxStackSize)
             {
                 have.m_stack += item.m_stack;
+                if (m_onAdded != null) { m_onAdded(item); }
                 return true;
             }
         }
         if (m_inventory.Count >= m_width * m_height) { return false; }
         m_inventory.Add(item);
+        if (m_onAdded != null) { m_onAdded(item); }
         return true;
     }
 
