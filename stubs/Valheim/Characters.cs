@@ -156,6 +156,7 @@ public partial class Player : Humanoid
     protected override void Update()
     {
         base.Update();
+        UpdateEnvStatusEffects(Time.deltaTime);
         UpdateFood(Time.deltaTime, false);
         UpdateStats(Time.deltaTime);
     }

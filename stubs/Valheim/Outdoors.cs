@@ -33,7 +33,7 @@ public partial class Player
     private bool m_wasResting;
 
     // Rain makes wet; by a fire the player rests, and resting that has run its time makes rested.
-    internal void UpdateEnvStatusEffects(float dt)
+    private void UpdateEnvStatusEffects(float dt)
     {
         if (EnvMan.instance != null && EnvMan.instance.IsWet()) { m_seman.AddStatusEffect(SEMan.s_statusEffectWet, true); }
         bool warm = EffectArea.IsPointInsideArea(transform.position, EffectArea.Type.Heat, 0.5f) != null;

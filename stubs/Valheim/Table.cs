@@ -25,8 +25,6 @@ public partial class Humanoid
     {
         base.Update();
         if (m_drawing) { m_attackDrawTime += Time.deltaTime; }
-        Player player = this as Player;
-        if (player != null) { player.UpdateEitr(Time.deltaTime); player.UpdateEnvStatusEffects(Time.deltaTime); }
     }
 
     // Holding the attack of a drawn weapon draws it; letting go starts over.
@@ -58,14 +56,6 @@ public partial class Player
     public float GetEitr() { return Mathf.Min(m_eitr, GetMaxEitr()); }
     public float GetMaxEitr() { float v = 0f; foreach (Food f in m_foods) { v += f.m_eitr; } return v; }
     public void UseEitr(float v) { m_eitr = Mathf.Max(0f, GetEitr() - v); }
-
-    // Eitr refills each second as fast as the effects allow.
-    internal void UpdateEitr(float dt)
-    {
-        float mul = 1f;
-        m_seman.ModifyEitrRegen(ref mul);
-        m_eitr = Mathf.Min(GetMaxEitr(), GetEitr() + m_eitrRegen * mul * dt);
-    }
 
     public void RaiseSkill(Skills.SkillType skill, float value = 1f)
     {

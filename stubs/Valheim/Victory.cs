@@ -57,16 +57,18 @@ public partial class Player
     public float GetStamina() { return Mathf.Min(m_stamina, GetMaxStamina()); }
     public void UseStamina(float v) { m_stamina = Mathf.Max(0f, GetStamina() - v); }
 
-    // Every second the foods heal a tenth of their regen and the stamina refills, both as fast as the effects allow.
+    // Every second the foods heal a tenth of their regen and stamina and eitr refill, all as fast as the effects allow.
     private void UpdateStats(float dt)
     {
         float regen = 0f;
         foreach (Food f in m_foods) { regen += f.m_item.m_shared.m_foodRegen; }
-        float healthMul = 1f, staminaMul = 1f;
+        float healthMul = 1f, staminaMul = 1f, eitrMul = 1f;
         m_seman.ModifyHealthRegen(ref healthMul);
         m_seman.ModifyStaminaRegen(ref staminaMul);
+        m_seman.ModifyEitrRegen(ref eitrMul);
         Heal(regen / 10f * healthMul * dt, false);
         m_stamina = Mathf.Min(GetMaxStamina(), GetStamina() + m_staminaRegen * staminaMul * dt);
+        m_eitr = Mathf.Min(GetMaxEitr(), GetEitr() + m_eitrRegen * eitrMul * dt);
     }
 }
 
