@@ -39,24 +39,6 @@ namespace VikingFoodPlus
             }
         }
 
-        // ---------- Zaehmkraut: kein Spieler als Ziel ----------
-        [HarmonyPatch(typeof(BaseAI), "FindEnemy")]
-        public static class CalmTarget
-        {
-            public static void Postfix(BaseAI __instance, ref Character __result)
-            {
-                if (!(__result is Player) || __instance == null)
-                {
-                    return; // andere Ziele bleiben
-                }
-                AnimalFeed af = __instance.GetComponent<AnimalFeed>();
-                if (af != null && af.IsCalm())
-                {
-                    __result = null;
-                }
-            }
-        }
-
         // ---------- Nornensegen: Junges mit einem Stern mehr ----------
         [HarmonyPatch(typeof(Procreation), "SpawnOffspring")]
         public static class OffspringStar
@@ -75,9 +57,8 @@ namespace VikingFoodPlus
                     return;
                 }
                 young.SetLevel(young.GetLevel() + 1);
-                // Die Meldung sieht der Spieler in der Naehe (20 m).
                 Player p = Player.m_localPlayer;
-                if (p != null && Vector3.Distance(p.transform.position, __instance.transform.position) < 20f)
+                if (p != null)
                 {
                     p.Message(MessageHud.MessageType.Center, CauldronFire.Loc("$vfp_feed_star"), 0, null, false);
                 }

@@ -5,6 +5,8 @@ using UnityEngine;
 
 namespace VikingFoodPlus
 {
+    // Geheimrezepte: die Harmony-Patches, die Sperre, Rollen, Truhenfunde, Haendler und Untoten-Bonus an das Spiel binden.
+    // Die Tabellen (ScrollToSecret, LootTable, TradeTable) fuellt VikingFoodPlus beim Registrieren.
     public static class SecretPatches
     {
         // Merker in der ZDO der Truhe: Rollen-Wurf schon gemacht

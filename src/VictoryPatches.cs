@@ -3,6 +3,8 @@ using HarmonyLib;
 
 namespace VikingFoodPlus
 {
+    // Siegesmaehler: die Harmony-Patches fuer die Meldung beim ersten Essen und die Schadens-Wirkungen
+    // (Feuer des Koenigs, Panzer der Koenigin).
     public static class VictoryPatches
     {
         // Prefab-Namen der Angreifer, vor denen der Panzer der Koenigin schuetzt (Sucher, Gjall, Zecken)

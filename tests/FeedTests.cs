@@ -133,11 +133,13 @@ namespace VikingFoodPlus.Tests
             GameObject lox = Place("Lox");
             Place("Lox", 0f, 5f);
             lox.GetComponent<Tameable>().Tame();
-            lox.GetComponent<Procreation>().m_pregnancyChance = 1f;
+            Feed("FreyaLure");
             Feed("NornBlessing");
             Host.Frames(90, 1f);
-            Assert.Contains(Resources.FindObjectsOfTypeAll<Character>(), c => c.GetLevel() == 2);
+            Character young = Resources.FindObjectsOfTypeAll<Character>().Single(c => c.GetLevel() == 2);
             Assert.Contains("The Norns' blessing works: an offspring with one more star!", MessageHud.instance.m_messages);
+            // Das Junge ist ein neues Tier seiner Art, ohne das Lockfutter des Elterntiers.
+            Assert.Equal(Host.Prefab("Lox").GetComponent<Procreation>().m_pregnancyChance, young.GetComponent<Procreation>().m_pregnancyChance);
         }
 
         [Fact]

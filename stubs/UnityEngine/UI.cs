@@ -146,7 +146,9 @@ namespace UnityEngine.UI
     public class Selectable : UIBehaviour
     {
         [SerializeField] Graphic m_TargetGraphic;
+        [SerializeField] bool m_Interactable = true;
         public Graphic targetGraphic { get { return m_TargetGraphic; } set { m_TargetGraphic = value; } }
+        public bool interactable { get { return m_Interactable; } set { m_Interactable = value; } }
     }
 
     public class Button : Selectable

@@ -400,6 +400,8 @@ public partial class Procreation : MonoBehaviour
     {
         m_nview = GetComponent<ZNetView>();
         m_tameable = GetComponent<Tameable>();
+        // The copy's field points at the copy itself; the young is made from the prefab of that name, as in the game.
+        if (m_offspring != null && ZNetScene.instance != null) { m_offspring = ZNetScene.instance.GetPrefab(Utils.GetPrefabName(m_offspring)); }
     }
 
     private void Update()

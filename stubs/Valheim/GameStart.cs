@@ -49,6 +49,10 @@ public static partial class GameStart
         InventoryGui gui = root.AddComponent<InventoryGui>();
         gui.m_crafting = Ui("Crafting", root.transform);
         gui.m_tabCraft = Ui("TabCraft", gui.m_crafting).gameObject.AddComponent<Button>();
+        gui.m_tabCraft.interactable = false;
+        gui.m_tabCraft.onClick.AddListener(gui.OnTabCraftPressed);
+        gui.m_tabUpgrade = Ui("TabUpgrade", gui.m_crafting).gameObject.AddComponent<Button>();
+        gui.m_tabUpgrade.onClick.AddListener(gui.OnTabUpgradePressed);
         gui.m_recipeListRoot = Ui("RecipeList", gui.m_crafting);
         gui.m_recipeListRoot.sizeDelta = new Vector2(300f, 400f);
         GameObject row = Ui("RecipeElement", gui.m_crafting).gameObject;

@@ -104,6 +104,7 @@ public partial class InventoryGui : MonoBehaviour
     public static InventoryGui instance { get; internal set; }
     public RectTransform m_crafting;
     public Button m_tabCraft;
+    public Button m_tabUpgrade;
     public GameObject m_recipeElementPrefab;
     public RectTransform m_recipeListRoot;
     public float m_recipeListSpace = 32f;
@@ -129,7 +130,18 @@ public partial class InventoryGui : MonoBehaviour
         if (m_visible && Player.m_localPlayer != null) { UpdateRecipe(Player.m_localPlayer, Time.deltaTime); }
     }
 
-    public bool InCraftTab() { return true; }
+    // The open tab's button is not interactable; a click on the other one switches.
+    public bool InCraftTab() { return !m_tabCraft.interactable; }
+
+    public void OnTabCraftPressed() { SetTab(true); }
+    public void OnTabUpgradePressed() { SetTab(false); }
+
+    private void SetTab(bool craft)
+    {
+        m_tabCraft.interactable = !craft;
+        m_tabUpgrade.interactable = craft;
+        UpdateCraftingPanel();
+    }
 
     public void Show()
     {
@@ -137,7 +149,8 @@ public partial class InventoryGui : MonoBehaviour
         UpdateCraftingPanel(true);
     }
 
-    // The known enabled recipes made at the player's current station (of a high enough level).
+    // The known enabled recipes made at the player's current station (of a high enough level); the upgrade tab
+    // lists items to upgrade, and the stand-in's items have one quality level only, so it stays empty.
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void UpdateCraftingPanel(bool focusView = false)
     {
@@ -148,7 +161,7 @@ public partial class InventoryGui : MonoBehaviour
         List<Recipe> recipes = new List<Recipe>();
         foreach (Recipe r in ObjectDB.instance.m_recipes)
         {
-            if (r != null && r.m_enabled && r.m_item != null && player.IsRecipeKnown(r.m_item.m_itemData.m_shared.m_name) && station != null && r.m_craftingStation != null
+            if (InCraftTab() && r != null && r.m_enabled && r.m_item != null && player.IsRecipeKnown(r.m_item.m_itemData.m_shared.m_name) && station != null && r.m_craftingStation != null
                 && r.m_craftingStation.m_name == station.m_name && station.GetLevel() >= r.m_minStationLevel)
             {
                 recipes.Add(r);

@@ -257,6 +257,7 @@ internal static partial class VanillaPrefabs
         s.m_name = "$item_" + name.ToLowerInvariant();
         Name(s.m_name, name);
         s.m_description = s.m_name + "_description";
+        s.m_icons = new[] { Sprite.Create(Texture2D.whiteTexture, new Rect(0f, 0f, 4f, 4f), new Vector2(0.5f, 0.5f)) };
         s.m_itemType = type;
         s.m_maxStackSize = type == ItemType.Material ? 50 : (type == ItemType.Tool ? 1 : 20);
         s.m_food = health;

@@ -209,6 +209,9 @@ public partial class Switch : MonoBehaviour
 
     public bool Interact(Humanoid character, bool hold, bool alt) { return !hold && m_onUse != null && m_onUse(this, character, null); }
 
+    // Using a hotbar item on the switch hands the item to its use callback.
+    public bool UseItem(Humanoid user, ItemDrop.ItemData item) { return m_onUse != null && m_onUse(this, user, item); }
+
     public string GetHoverText()
     {
         if (m_onHover != null) { return m_onHover(); }
