@@ -16,16 +16,6 @@ namespace VikingFoodPlus.Tests
             foreach (Piece.Requirement r in resources) Me.GetInventory().AddItem(r.m_resItem.gameObject, r.m_amount);
         }
 
-        // Baut ein Teil aus dem Hammer-Baumenue (mit seinen Baukosten) und laesst es anlaufen.
-        private static GameObject Build(string name, float x, float z = 0f)
-        {
-            Piece piece = Host.Prefab("_HammerPieceTable").GetComponent<PieceTable>().m_pieces.First(p => p.name == name).GetComponent<Piece>();
-            Give(piece.m_resources);
-            GameObject go = Me.PlacePiece(piece, new Vector3(x, 0f, z), Quaternion.identity);
-            Host.Frames(30);
-            return go;
-        }
-
         private static Recipe Recipe(string item, string station = "VFP_RuneCauldron")
         {
             return ObjectDB.instance.m_recipes.First(r => r.m_item.name == item && r.m_craftingStation.name == station);
@@ -61,7 +51,7 @@ namespace VikingFoodPlus.Tests
         public void BuiltInFireBurnsWoodAndGoesOut()
         {
             VikingFoodPlus plugin = Host.Load("English", "1 - General|CauldronFireInfinite|false");
-            GameObject cauldron = Build("VFP_RuneCauldron", 0f, 2f);
+            GameObject cauldron = Host.Place("VFP_RuneCauldron", 0f, 2f);
             Switch fire = cauldron.GetComponentInChildren<Switch>();
             CauldronFire burner = cauldron.GetComponentInChildren<CauldronFire>();
             Assert.StartsWith("Cauldron fire ( Fuel 3/10 )", fire.GetHoverText());
@@ -93,7 +83,7 @@ namespace VikingFoodPlus.Tests
         public void CookTimeAndSteamAtTheRuneCauldron()
         {
             Host.Load("English", "1 - General|CookTime|5");
-            GameObject rune = Build("VFP_RuneCauldron", 0f, 2f);
+            GameObject rune = Host.Place("VFP_RuneCauldron", 0f, 2f);
             GameObject steam = rune.transform.Find("VFP_CookSteam").gameObject;
             Assert.False(steam.activeSelf);
             Assert.InRange(Craft(rune, "VFP_BerryMash"), 4.95f, 5.1f);
@@ -104,11 +94,11 @@ namespace VikingFoodPlus.Tests
             Host.Frames(20);
             Assert.False(steam.activeSelf);
 
-            Build("VFP_FermentBarrel", 3f, 2f);     // Stufe 2: gruener Dampf
+            Host.Place("VFP_FermentBarrel", 3f, 2f);     // Stufe 2: gruener Dampf
             Craft(rune, "VFP_BerryMash");
             Assert.Equal(new Color(0.45f, 1f, 0.30f, 0.80f), steam.GetComponent<ParticleSystem>().main.startColor.color);
 
-            GameObject vanilla = Build("piece_cauldron", 20f);
+            GameObject vanilla = Host.Place("piece_cauldron", 20f);
             Assert.InRange(Craft(vanilla, "QueensJam"), 1.95f, 2.1f);
         }
 
@@ -116,20 +106,20 @@ namespace VikingFoodPlus.Tests
         public void ExtensionsRaiseTheCauldronLevel()
         {
             Host.Load();
-            GameObject rune = Build("VFP_RuneCauldron", 0f);
+            GameObject rune = Host.Place("VFP_RuneCauldron", 0f);
             CraftingStation station = rune.GetComponent<CraftingStation>();
             Transform geo = rune.transform.Find("VFP_CustomGeometry");
             Assert.Equal(1, station.GetLevel());
             Assert.True(geo.Find("S1_Shell").gameObject.activeSelf);
 
-            GameObject barrel = Build("VFP_FermentBarrel", 3f);
+            GameObject barrel = Host.Place("VFP_FermentBarrel", 3f);
             Assert.Equal(2, station.GetLevel());
             Assert.DoesNotContain("VFP_TickSud", Offered(rune));
-            GameObject rack = Build("VFP_RuneDryingRack", -3f);
+            GameObject rack = Host.Place("VFP_RuneDryingRack", -3f);
             Assert.Equal(3, station.GetLevel());
             Assert.Contains("VFP_TickSud", Offered(rune));
             Assert.True(barrel.transform.Find("VFP_CustomGeometry/S3_Shell").gameObject.activeSelf);
-            GameObject distillery = Build("VFP_IceDistillery", 0f, 3f);
+            GameObject distillery = Host.Place("VFP_IceDistillery", 0f, 3f);
             Assert.Equal(4, station.GetLevel());
 
             foreach (GameObject go in new[] { rune, barrel, rack, distillery })
@@ -143,13 +133,13 @@ namespace VikingFoodPlus.Tests
         public void HeartyFlatbreadDoughIsBakedInTheOven()
         {
             Host.Load();
-            GameObject rune = Build("VFP_RuneCauldron", 0f);
-            Build("VFP_FermentBarrel", 3f);         // Fladenbrot braucht Stufe 2
+            GameObject rune = Host.Place("VFP_RuneCauldron", 0f);
+            Host.Place("VFP_FermentBarrel", 3f);    // Fladenbrot braucht Stufe 2
             Craft(rune, "VFP_HeartyFlatbreadDough");
             Inventory inv = Me.GetInventory();
             Assert.Equal(2, inv.CountItems("$vfp_flatbreaddough"));
 
-            CookingStation oven = Build("piece_oven", -5f).GetComponent<CookingStation>();
+            CookingStation oven = Host.Place("piece_oven", -5f).GetComponent<CookingStation>();
             Assert.True(oven.UseItem(Me, inv.GetAllItems().First(i => i.m_shared.m_name == "$vfp_flatbreaddough")));
             Assert.False(oven.Interact(Me, false, false));     // noch nicht gar
             Host.Frames(60, 1f);
@@ -163,8 +153,8 @@ namespace VikingFoodPlus.Tests
         {
             string[] dishes = { "VFP_MidsummerCake", "VFP_TurnipGhostSoup", "VFP_YuleRoast" };
             Host.Load("English", "5 - Seasonal|AlwaysAvailable|false");
-            GameObject rune = Build("VFP_RuneCauldron", 0f);
-            Build("VFP_FermentBarrel", 3f);         // Rübenbrühe braucht Stufe 2
+            GameObject rune = Host.Place("VFP_RuneCauldron", 0f);
+            Host.Place("VFP_FermentBarrel", 3f);    // Rübenbrühe braucht Stufe 2
             Assert.Empty(Offered(rune).Intersect(dishes));
             string[] seasons = { "Midsummer", "Halloween", "Yule" };
             for (int i = 0; i < 3; i++)
@@ -174,8 +164,8 @@ namespace VikingFoodPlus.Tests
             }
 
             Host.Load();                            // Standard: ganzjaehrig
-            rune = Build("VFP_RuneCauldron", 0f);
-            Build("VFP_FermentBarrel", 3f);
+            rune = Host.Place("VFP_RuneCauldron", 0f);
+            Host.Place("VFP_FermentBarrel", 3f);
             Assert.Equal(dishes, Offered(rune).Intersect(dishes).OrderBy(d => d));
         }
     }

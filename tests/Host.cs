@@ -47,6 +47,21 @@ namespace VikingFoodPlus.Tests
                 if (inv.AddItem(q.m_resItem.gameObject, 1) != null) inv.RemoveItem(q.m_resItem.m_itemData.m_shared.m_name, 1);
         }
 
+        // Der Spieler baut ein Stueck aus dem genannten Baumenue bei (x, 0, z); fehlende Baukosten kommen vorher ins Inventar; Frames, damit es anlaeuft.
+        internal static GameObject Place(string piece, float x, float z = 0f, string table = "_HammerPieceTable")
+        {
+            Inventory inv = Player.m_localPlayer.GetInventory();
+            Piece pc = Prefab(table).GetComponent<PieceTable>().m_pieces.First(g => g.name == piece).GetComponent<Piece>();
+            foreach (Piece.Requirement r in pc.m_resources)
+            {
+                int missing = r.m_amount - inv.CountItems(r.m_resItem.m_itemData.m_shared.m_name);
+                if (missing > 0) inv.AddItem(r.m_resItem.gameObject, missing);
+            }
+            GameObject go = Player.m_localPlayer.PlacePiece(pc, new Vector3(x, 0f, z), Quaternion.identity);
+            Frames(30);
+            return go;
+        }
+
         internal static GameObject Prefab(string name) { return ZNetScene.instance.GetPrefab(name); }
 
         internal static string[] Log { get { return BepInEx.Logging.Logger.History.ToArray(); } }

@@ -22,19 +22,17 @@ namespace VikingFoodPlus.Tests
             return Object.Instantiate(Host.Prefab("Player"), pos, Quaternion.identity).GetComponent<Player>();
         }
 
-        // Baut ein Stueck mit dem Werkzeug, dessen Baumenue es fuehrt; fehlende Baukosten kommen vorher ins Inventar.
-        private static GameObject Place(string piece, Vector3 pos, string tool)
+        // Braut am Kessel ueber das Kochfenster: Zutaten ins Inventar, die Zeile mit dem Titel waehlen, Herstellen, fertig werden lassen.
+        private static void Brew(GameObject cauldron, string item)
         {
-            Piece p = Host.Prefab(piece).GetComponent<Piece>();
-            if (P.GetInventory().CountItems(Host.Prefab(tool).GetComponent<ItemDrop>().m_itemData.m_shared.m_name) == 0) { Give(P, tool); }
-            foreach (Piece.Requirement r in p.m_resources)
-            {
-                int have = P.GetInventory().CountItems(r.m_resItem.m_itemData.m_shared.m_name);
-                if (have < r.m_amount) { Give(P, r.m_resItem.name, r.m_amount - have); }
-            }
-            GameObject go = P.PlacePiece(p, pos, Quaternion.identity);
-            Host.Frames(1);
-            return go;
+            Recipe recipe = ObjectDB.instance.m_recipes.Single(r => r.m_item != null && r.m_item.name == item);
+            foreach (Piece.Requirement r in recipe.m_resources) { Give(P, r.m_resItem.name, r.m_amount); }
+            Assert.True(cauldron.GetComponent<CraftingStation>().Interact(P, false, false));
+            string title = Localization.instance.Localize(recipe.m_item.m_itemData.m_shared.m_name);
+            InventoryGui.instance.m_recipeListRoot.Cast<Transform>().Single(t => t.Find("name").GetComponent<UnityEngine.UI.Text>().text == title)
+                .GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            InventoryGui.instance.OnCraftPressed();
+            Host.Frames(150);
         }
 
         private static List<GameObject> Live(string prefab)
@@ -83,7 +81,7 @@ namespace VikingFoodPlus.Tests
         public void AFeastPlacedWithTheServingTrayServesItsDish()
         {
             Host.Load();
-            GameObject feast = Place("VFP_FeastBog_Piece", new Vector3(3f, 0f, 0f), "Feaster");
+            GameObject feast = Host.Place("VFP_FeastBog_Piece", 3f, 0f, "_FeasterPieceTable");
             Assert.NotNull(feast);
             Assert.Equal(0, P.GetInventory().CountItems("$vfp_feastbog"));
             Player guest = NewPlayer(new Vector3(4f, 0f, 1f));
@@ -100,19 +98,12 @@ namespace VikingFoodPlus.Tests
         public void ASingleMeadIsBrewedFermentedTappedAndDrunk()
         {
             Host.Load("German");
-            GameObject kettle = Place("piece_MeadCauldron", new Vector3(2f, 0f, 0f), "Hammer");
-            Recipe recipe = ObjectDB.instance.m_recipes.Single(r => r.m_item != null && r.m_item.name == "VFP_MeadBase_Fisher");
-            foreach (Piece.Requirement r in recipe.m_resources) { Give(P, r.m_resItem.name, r.m_amount); }
-            Assert.True(kettle.GetComponent<CraftingStation>().Interact(P, false, false));
-            string title = Localization.instance.Localize("$vfp_meadbase_fisher");
-            InventoryGui.instance.m_recipeListRoot.Cast<Transform>().Single(t => t.Find("name").GetComponent<UnityEngine.UI.Text>().text == title)
-                .GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
-            InventoryGui.instance.OnCraftPressed();
-            Host.Frames(150);
+            GameObject kettle = Host.Place("piece_MeadCauldron", 2f);
+            Brew(kettle, "VFP_MeadBase_Fisher");
             Assert.Equal(1, P.GetInventory().CountItems("$vfp_meadbase_fisher"));
 
             // Gaerfass ohne Dach
-            Fermenter barrel = Place("VFP_FermentBarrel", new Vector3(6f, 0f, 0f), "Hammer").GetComponent<Fermenter>();
+            Fermenter barrel = Host.Place("VFP_FermentBarrel", 6f).GetComponent<Fermenter>();
             Assert.True(barrel.AddItem(P, P.GetInventory().GetAllItems().Single(i => i.m_shared.m_name == "$vfp_meadbase_fisher")));
             Host.Frames(1, 10f);
             Assert.Contains("Fertig in: <color=orange>39:50</color>", barrel.GetHoverText());
@@ -121,7 +112,7 @@ namespace VikingFoodPlus.Tests
             Assert.Equal(6, Live("VFP_Mead_Fisher").Count);
 
             // Vanilla-Fermenter: ohne Dach ungeschuetzt, mit Dach gaert er
-            Fermenter vanilla = Place("fermenter", new Vector3(-6f, 0f, 0f), "Hammer").GetComponent<Fermenter>();
+            Fermenter vanilla = Host.Place("fermenter", -6f).GetComponent<Fermenter>();
             Assert.True(vanilla.AddItem(P, Give(P, "VFP_MeadBase_Fisher")));
             Host.Frames(25, 100f);
             Assert.Contains("Ungeschützt", vanilla.GetHoverText());
@@ -288,7 +279,7 @@ namespace VikingFoodPlus.Tests
 
             // Rast am Kesselfeuer: jedes der zwei Faesschen gibt RestBonus 0.5, ausgeruht nach gut 10 s, ohne nach 20 s
             P.SetControlledShip(null);
-            Place("VFP_RuneCauldron", new Vector3(0f, 0f, -40f), "Hammer");
+            Host.Place("VFP_RuneCauldron", 0f, -40f);
             P.transform.position = new Vector3(1.5f, 0f, -40f);
             other.transform.position = new Vector3(-1.5f, 0f, -40f);
             Host.Frames(18, 0.5f);
@@ -319,18 +310,11 @@ namespace VikingFoodPlus.Tests
         public void AKegBaseFermentsInTheBarrelOnlyAndTheKegServesItsDrink()
         {
             Host.Load();
-            GameObject cauldron = Place("VFP_RuneCauldron", new Vector3(0f, 0f, 3f), "Hammer");
-            Fermenter barrel = Place("VFP_FermentBarrel", new Vector3(4f, 0f, 3f), "Hammer").GetComponent<Fermenter>();
-            Fermenter vanilla = Place("fermenter", new Vector3(-4f, 0f, 3f), "Hammer").GetComponent<Fermenter>();
+            GameObject cauldron = Host.Place("VFP_RuneCauldron", 0f, 3f);
+            Fermenter barrel = Host.Place("VFP_FermentBarrel", 4f, 3f).GetComponent<Fermenter>();
+            Fermenter vanilla = Host.Place("fermenter", -4f, 3f).GetComponent<Fermenter>();
             Assert.Equal(2, cauldron.GetComponent<CraftingStation>().GetLevel());
-            Recipe recipe = ObjectDB.instance.m_recipes.Single(r => r.m_item != null && r.m_item.name == "VFP_KegBase_Rower");
-            foreach (Piece.Requirement r in recipe.m_resources) { Give(P, r.m_resItem.name, r.m_amount); }
-            Assert.True(cauldron.GetComponent<CraftingStation>().Interact(P, false, false));
-            string title = Localization.instance.Localize("$vfp_kegbase_rower");
-            InventoryGui.instance.m_recipeListRoot.Cast<Transform>().Single(t => t.Find("name").GetComponent<UnityEngine.UI.Text>().text == title)
-                .GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
-            InventoryGui.instance.OnCraftPressed();
-            Host.Frames(150);
+            Brew(cauldron, "VFP_KegBase_Rower");
             ItemDrop.ItemData kegBase = P.GetInventory().GetAllItems().Single(i => i.m_shared.m_name == "$vfp_kegbase_rower");
             Assert.False(vanilla.AddItem(P, kegBase));
             Assert.True(barrel.AddItem(P, kegBase));
@@ -338,7 +322,7 @@ namespace VikingFoodPlus.Tests
             Assert.True(barrel.Interact(P, false, false));
             Assert.True(P.Pickup(Live("VFP_Keg_Rower_Material").Single()));
 
-            GameObject keg = Place("VFP_Keg_Rower_Piece", new Vector3(0f, 0f, -3f), "Feaster");
+            GameObject keg = Host.Place("VFP_Keg_Rower_Piece", 0f, -3f, "_FeasterPieceTable");
             Assert.NotNull(keg);
             Assert.Equal(0, P.GetInventory().CountItems("$vfp_keg_rower"));
             Assert.True(keg.GetComponentInChildren<Feast>().Interact(P, false, false));

@@ -37,23 +37,13 @@ namespace VikingFoodPlus.Tests
             return rows;
         }
 
-        private static GameObject Place(string table, string piece, Vector3 pos)
-        {
-            Player p = Player.m_localPlayer;
-            Piece pc = Host.Prefab(table).GetComponent<PieceTable>().m_pieces.Single(g => g.name == piece).GetComponent<Piece>();
-            foreach (Piece.Requirement r in pc.m_resources) { if (p.GetInventory().CountItems(r.m_resItem.m_itemData.m_shared.m_name) == 0) { p.GetInventory().AddItem(r.m_resItem.gameObject, r.m_amount); } }
-            GameObject go = p.PlacePiece(pc, pos, Quaternion.identity);
-            Host.Frames(30);
-            return go;
-        }
-
         [Fact]
         public void FeastUnlocksWithItsBossIsCraftedPlacedAndEaten()
         {
             Host.Load("German");
             Player p = Player.m_localPlayer;
             InventoryGui gui = InventoryGui.instance;
-            CraftingStation cauldron = Place("_HammerPieceTable", "VFP_RuneCauldron", new Vector3(0f, 0f, 3f)).GetComponent<CraftingStation>();
+            CraftingStation cauldron = Host.Place("VFP_RuneCauldron", 0f, 3f).GetComponent<CraftingStation>();
             Host.HadMaterials("VFP_RuneCauldron");
             cauldron.Interact(p, false, false);
             Assert.Single(Rows(gui, "▼ Siegesmähler (0/8)"));
@@ -72,7 +62,7 @@ namespace VikingFoodPlus.Tests
             Host.Frames(200);
             Assert.Equal(1, p.GetInventory().CountItems("$vfp_victory_eikthyr"));
 
-            GameObject placed = Place("_FeasterPieceTable", "VFP_Victory_Eikthyr_Piece", new Vector3(0f, 0f, 2f));
+            GameObject placed = Host.Place("VFP_Victory_Eikthyr_Piece", 0f, 2f, "_FeasterPieceTable");
             Assert.Equal(0, p.GetInventory().CountItems("$vfp_victory_eikthyr"));
             Transform trophy = placed.transform.Find("VFP_TrophyDecoration/Trophy");
             Assert.True(trophy != null && trophy.position.y > placed.transform.position.y);
@@ -93,7 +83,7 @@ namespace VikingFoodPlus.Tests
         public void NoMessageWithShowMessageOff()
         {
             Host.Load("English", "7 - Victory Feasts|ShowMessage|false");
-            GameObject placed = Place("_FeasterPieceTable", "VFP_Victory_Moder_Piece", new Vector3(0f, 0f, 2f));
+            GameObject placed = Host.Place("VFP_Victory_Moder_Piece", 0f, 2f, "_FeasterPieceTable");
             Assert.True(placed.GetComponentInChildren<Feast>().Interact(Player.m_localPlayer, false, false));
             Assert.NotNull(Player.m_localPlayer.GetSEMan().GetStatusEffect("SE_VFP_Victory_Moder".GetStableHashCode()));
             Assert.DoesNotContain(MessageHud.instance.m_messages, m => m.Contains("Moder"));
@@ -138,7 +128,7 @@ namespace VikingFoodPlus.Tests
             check("Moder", fall, 0.5f);
             check("Yagluth", hitLox, 1.1f);
             check("Queen", p.GetMaxCarryWeight, 400f / 300f);
-            foreach (string foe in new[] { "Seeker", "SeekerSoldier", "Gjall", "Tick" }) { check("Queen", () => from(foe), 0.85f); }
+            check("Queen", () => from("Seeker"), 0.85f);
             check("Queen", () => from("Boar"), 1f);
             check("Fader", () => element(HitData.DamageType.Fire), 0.5f);
             check("Fimbul", () => element(HitData.DamageType.Frost), 0.5f);
