@@ -62,8 +62,9 @@ namespace VikingFoodPlus.Tests
             Assert.False(fire.Interact(Me, false, false));
             Assert.Equal("Out of Wood", LastMessage);
 
-            Me.GetInventory().AddItem(Host.Prefab("Wood"), 20);
-            Assert.True(fire.Interact(Me, false, false));
+            ItemDrop.ItemData wood = Me.GetInventory().AddItem(Host.Prefab("Wood"), 20);
+            Assert.False(fire.UseItem(Me, Me.GetInventory().AddItem(Host.Prefab("Stone"), 1)));   // aus der Hotbar nur Holz
+            Assert.True(fire.UseItem(Me, wood));
             Assert.Equal(19, Me.GetInventory().CountItems("$item_wood"));
             Assert.StartsWith("Cauldron fire ( Fuel 1/10 )", fire.GetHoverText());
             Assert.All(burner.BurningObjects, o => Assert.True(o.activeSelf));

@@ -112,6 +112,17 @@ namespace VikingFoodPlus.Tests
             Assert.Same(scroll.m_itemData.GetIcon(), gui.m_recipeIcon.sprite);
             Assert.True(gui.m_recipeIcon.enabled);
 
+            // Der Verbessern-Reiter beendet die Ansicht und verbirgt die Sortierleiste; im Herstellen-Reiter sind Gruppen und Leiste wieder da.
+            GameObject bar = gui.m_crafting.Find("VFP_SortBar").gameObject;
+            List<string> groups = Sections(gui).Select(x => x.Key).ToList();
+            gui.m_tabUpgrade.onClick.Invoke();
+            Assert.False(bar.activeSelf);
+            Assert.Equal("", gui.m_recipeName.text);
+            gui.m_tabCraft.onClick.Invoke();
+            Assert.True(bar.activeSelf);
+            Assert.Equal("", gui.m_recipeName.text);
+            Assert.Equal(groups, Sections(gui).Select(x => x.Key));
+
             Transform dish = Rows(gui)[1];
             Click(dish);
             Host.Frames(1);

@@ -49,6 +49,14 @@ namespace VikingFoodPlus.Tests
             Assert.Single(Rows(gui, "▼ Siegesmähler (0/8)"));
             int locked = Rows(gui, "   ???").Count;
             Assert.Empty(Rows(gui, "Hirschkönigs-Braten"));
+            // Die erste gesperrte Zeile unter der Kopfzeile zeigt die Trophaee ihres Bosses.
+            float header = ((RectTransform)Rows(gui, "▼ Siegesmähler (0/8)").Single().transform).anchoredPosition.y;
+            Rows(gui, "   ???").Select(r => (RectTransform)r.transform).Where(r => r.anchoredPosition.y < header)
+                .OrderByDescending(r => r.anchoredPosition.y).First().GetComponent<Button>().onClick.Invoke();
+            Host.Frames(1);
+            Sprite icon = Host.Prefab("TrophyEikthyr").GetComponent<ItemDrop>().m_itemData.GetIcon();
+            Assert.NotNull(icon);
+            Assert.Same(icon, gui.m_recipeIcon.sprite);
 
             Taken(Spawn("Eikthyr"), p, h => h.m_damage.m_slash = 1000f);
             Assert.True(ZoneSystem.instance.GetGlobalKey("defeated_eikthyr"));
