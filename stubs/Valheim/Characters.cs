@@ -60,7 +60,6 @@ public partial class Character : MonoBehaviour
         m_seman.OnDamaged(hit, attacker);
         float total = hit.GetTotalDamage();
         SetHealth(GetHealth() - total);
-        AddStaggerDamage(total);
         BaseAI ai = GetComponent<BaseAI>();
         if (ai != null) { ai.OnDamaged(total, attacker); }
         if (IsDead()) { OnDeath(); }

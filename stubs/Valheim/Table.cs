@@ -1,21 +1,6 @@
-// Plain stand-in of the game's actions at the table beside those of Crafting.cs and Victory.cs (eitr, skills, attacks with weapons, running, sneaking, dodging, blocking, stagger, picking up), written for this project.
+// Plain stand-in of the game's actions at the table beside those of Crafting.cs and Victory.cs (eitr, skills, attacks with weapons, picking up), written for this project.
 using System.Collections.Generic;
 using UnityEngine;
-
-public partial class Character
-{
-    public float m_staggerDamageFactor = 0.5f;
-    private float m_staggerDamage, m_staggerUntil = -1f;
-
-    // Damage builds up stagger; past a share of the maximum health the character staggers for a second.
-    public void AddStaggerDamage(float damage)
-    {
-        float add = damage;
-        m_seman.ModifyStagger(damage, ref add);
-        m_staggerDamage += Mathf.Max(0f, add);
-        if (m_staggerDamage >= m_staggerDamageFactor * GetMaxHealth()) { m_staggerDamage = 0f; m_staggerUntil = Time.time + 1f; }
-    }
-}
 
 public partial class Humanoid
 {
@@ -138,7 +123,6 @@ public partial class StatusEffect
 {
     public virtual void ModifyEitrRegen(ref float eitrRegen) { }
     public virtual void ModifyRaiseSkill(Skills.SkillType skill, ref float value) { }
-    public virtual void ModifyStagger(float baseValue, ref float use) { }
 }
 
 public partial class SE_Stats
@@ -148,7 +132,6 @@ public partial class SE_Stats
     {
         if (m_raiseSkill == skill || m_raiseSkill == Skills.SkillType.All) { value += m_raiseSkillModifier; }
     }
-    public override void ModifyStagger(float baseValue, ref float use) { use += baseValue * m_staggerModifier; }
 }
 
 public partial class SEMan
@@ -157,5 +140,4 @@ public partial class SEMan
 
     public void ModifyEitrRegen(ref float eitrRegen) { foreach (StatusEffect se in m_statusEffects) { se.ModifyEitrRegen(ref eitrRegen); } }
     public void ModifyRaiseSkill(Skills.SkillType skill, ref float value) { foreach (StatusEffect se in m_statusEffects) { se.ModifyRaiseSkill(skill, ref value); } }
-    public void ModifyStagger(float baseValue, ref float use) { foreach (StatusEffect se in m_statusEffects) { se.ModifyStagger(baseValue, ref use); } }
 }
