@@ -24,12 +24,10 @@ namespace BepInEx.Configuration
     {
         public string Description { get; }
         public AcceptableValueBase AcceptableValues { get; }
-        public object[] Tags { get; }
-        public ConfigDescription(string description, AcceptableValueBase acceptableValues = null, params object[] tags)
+        public ConfigDescription(string description, AcceptableValueBase acceptableValues = null)
         {
             Description = description ?? "";
             AcceptableValues = acceptableValues;
-            Tags = tags ?? new object[0];
         }
         public static ConfigDescription Empty { get; } = new ConfigDescription("");
     }
@@ -39,7 +37,6 @@ namespace BepInEx.Configuration
         protected AcceptableValueBase(Type valueType) { ValueType = valueType; }
         public Type ValueType { get; }
         public abstract object Clamp(object value);
-        public abstract bool IsValid(object value);
         public abstract string ToDescriptionString();
     }
 
@@ -59,7 +56,6 @@ namespace BepInEx.Configuration
             if (MaxValue.CompareTo(value) < 0) return MaxValue;
             return value;
         }
-        public override bool IsValid(object value) { return MinValue.CompareTo(value) <= 0 && MaxValue.CompareTo(value) >= 0; }
         public override string ToDescriptionString()
         {
             return "# Acceptable value range: From " + TomlTypeConverter.ConvertToString(MinValue, typeof(T)) + " to " + TomlTypeConverter.ConvertToString(MaxValue, typeof(T));
@@ -75,7 +71,7 @@ namespace BepInEx.Configuration
             AcceptableValues = acceptableValues;
         }
         public override object Clamp(object value) { return IsValid(value) ? value : AcceptableValues[0]; }
-        public override bool IsValid(object value) { return value is T v && AcceptableValues.Any(x => x.Equals(v)); }
+        public bool IsValid(object value) { return value is T v && AcceptableValues.Any(x => x.Equals(v)); }
         public override string ToDescriptionString()
         {
             return "# Acceptable values: " + string.Join(", ", AcceptableValues.Select(x => TomlTypeConverter.ConvertToString(x, typeof(T))));
@@ -129,7 +125,6 @@ namespace BepInEx.Configuration
             writer.WriteLine("# Setting type: " + SettingType.Name);
             writer.WriteLine("# Default value: " + TomlTypeConverter.ConvertToString(DefaultValue, SettingType));
             if (Description.AcceptableValues != null) writer.WriteLine(Description.AcceptableValues.ToDescriptionString());
-            else if (SettingType.IsEnum) writer.WriteLine("# Acceptable values: " + string.Join(", ", Enum.GetNames(SettingType)));
         }
     }
 
@@ -271,7 +266,7 @@ namespace BepInEx.Configuration
     {
         public static bool CanConvert(Type type)
         {
-            return type == typeof(bool) || type == typeof(int) || type == typeof(float) || type == typeof(double) || type == typeof(long) || type == typeof(string) || type.IsEnum;
+            return type == typeof(bool) || type == typeof(int) || type == typeof(float) || type == typeof(string);
         }
         public static string ConvertToString(object value, Type valueType)
         {
@@ -284,11 +279,8 @@ namespace BepInEx.Configuration
         {
             if (valueType == typeof(bool)) return bool.Parse(value);
             if (valueType == typeof(int)) return int.Parse(value, NumberStyles.Integer, CultureInfo.InvariantCulture);
-            if (valueType == typeof(long)) return long.Parse(value, NumberStyles.Integer, CultureInfo.InvariantCulture);
             if (valueType == typeof(float)) return float.Parse(value, NumberStyles.Float, CultureInfo.InvariantCulture);
-            if (valueType == typeof(double)) return double.Parse(value, NumberStyles.Float, CultureInfo.InvariantCulture);
             if (valueType == typeof(string)) return Unescape(value);
-            if (valueType.IsEnum) return Enum.Parse(valueType, value, true);
             throw new InvalidOperationException("Type " + valueType + " is not supported");
         }
         static string Escape(string s)

@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using BepInEx.Configuration;
 using BepInEx.Logging;
 using UnityEngine;
@@ -23,28 +22,15 @@ namespace BepInEx
         }
     }
 
-    [Flags]
-    public enum DependencyFlags { HardDependency = 1 }
-
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public class BepInDependency : Attribute
     {
-        public string DependencyGUID { get; protected set; }
-        public DependencyFlags Flags { get; protected set; }
-        public BepInDependency(string DependencyGUID, DependencyFlags Flags = DependencyFlags.HardDependency)
-        {
-            this.DependencyGUID = DependencyGUID;
-            this.Flags = Flags;
-        }
+        public BepInDependency(string DependencyGUID) { }
     }
 
     public class PluginInfo
     {
         public BepInPlugin Metadata { get; internal set; }
-        public IEnumerable<BepInDependency> Dependencies { get; internal set; }
-        public string Location { get; internal set; }
-        public BaseUnityPlugin Instance { get; internal set; }
-        public override string ToString() { return Metadata.Name + " " + Metadata.Version; }
     }
 
     public static class Paths
@@ -71,10 +57,7 @@ namespace BepInEx
             if (meta == null) throw new InvalidOperationException("Plugin type " + GetType().FullName + " has no [BepInPlugin] attribute");
             Info = new PluginInfo
             {
-                Metadata = meta,
-                Dependencies = Attribute.GetCustomAttributes(GetType(), typeof(BepInDependency)).Cast<BepInDependency>().ToArray(),
-                Location = GetType().Assembly.Location,
-                Instance = this
+                Metadata = meta
             };
             Logger = BepInEx.Logging.Logger.CreateLogSource(meta.Name);
             Config = new ConfigFile(Path.Combine(Paths.ConfigPath, meta.GUID + ".cfg"), false, meta);
@@ -87,9 +70,6 @@ namespace BepInEx.Bootstrap
     public static class Chainloader
     {
         static GameObject s_Manager;
-        public static Dictionary<string, PluginInfo> PluginInfos { get; } = new Dictionary<string, PluginInfo>();
-
-        static Chainloader() { EngineLoop.OnReset += () => PluginInfos.Clear(); }
 
         // Loads one plugin type as the loader does: a component on the manager object (its Awake runs), then the config is saved.
         public static BaseUnityPlugin LoadPlugin(Type pluginType)
@@ -101,13 +81,11 @@ namespace BepInEx.Bootstrap
             if (s_Manager == null)
             {
                 s_Manager = new GameObject("BepInEx_Manager");
-                UnityEngine.Object.DontDestroyOnLoad(s_Manager);
             }
             var log = BepInEx.Logging.Logger.CreateLogSource("BepInEx");
             log.LogInfo("Loading [" + meta.Name + " " + meta.Version + "]");
             var plugin = (BaseUnityPlugin)s_Manager.AddComponent(pluginType);
             plugin.Config.Save();
-            PluginInfos[meta.GUID] = plugin.Info;
             return plugin;
         }
     }

@@ -59,7 +59,6 @@ namespace UnityEngine
 
         public static void Destroy(Object obj) { Engine.Destroy(obj); }
         public static void DestroyImmediate(Object obj) { Engine.Destroy(obj); }
-        public static void DontDestroyOnLoad(Object target) { }
     }
 
     public sealed class GameObject : Object
