@@ -16,15 +16,11 @@ namespace Jotunn.Configs
     {
         public string Item { get; set; }
         public int Amount { get; set; } = 1;
-        public int AmountPerLevel { get; set; }
-        public bool Recover { get; set; }
 
         public RequirementConfig(string item, int amount = 1, int amountPerLevel = 0, bool recover = false)
         {
             Item = item;
             Amount = amount;
-            AmountPerLevel = amountPerLevel;
-            Recover = recover;
         }
     }
 

@@ -88,10 +88,9 @@ namespace Jotunn.Entities
     // Texts per language; the game shows those of its current language.
     public class CustomLocalization
     {
-        public object SourceMod { get; }
         private readonly Dictionary<string, Dictionary<string, string>> m_translations = new Dictionary<string, Dictionary<string, string>>();
 
-        public CustomLocalization(object sourceMod = null) { SourceMod = sourceMod; }
+        public CustomLocalization(object sourceMod = null) { }
 
         public void AddTranslation(ref string language, Dictionary<string, string> translations)
         {
@@ -99,8 +98,6 @@ namespace Jotunn.Entities
             if (!m_translations.TryGetValue(language, out have)) { m_translations[language] = have = new Dictionary<string, string>(); }
             foreach (KeyValuePair<string, string> kv in translations) { have[kv.Key] = kv.Value; }
         }
-
-        public IEnumerable<string> GetLanguages() { return m_translations.Keys; }
 
         public Dictionary<string, string> GetTranslations(string language)
         {

@@ -29,7 +29,7 @@ namespace Jotunn.Extensions
                 GameObject go = PrefabManager.Instance.GetPrefab(rc.Item);
                 ItemDrop drop = go != null ? go.GetComponent<ItemDrop>() : null;
                 if (drop == null) { Debug.LogWarning("[Jotunn] " + owner + ": requirement " + rc.Item + " not found"); continue; }
-                list.Add(new Piece.Requirement { m_resItem = drop, m_amount = rc.Amount, m_amountPerLevel = rc.AmountPerLevel, m_recover = rc.Recover });
+                list.Add(new Piece.Requirement { m_resItem = drop, m_amount = rc.Amount });
             }
             return list.ToArray();
         }

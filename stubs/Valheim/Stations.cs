@@ -6,21 +6,16 @@ using UnityEngine;
 
 public partial class Piece : MonoBehaviour
 {
-    public enum PieceCategory { Crafting = 1, Feasts = 5 }
-
     [Serializable]
     public partial class Requirement
     {
         public ItemDrop m_resItem;
         public int m_amount = 1;
-        public int m_amountPerLevel = 1;
-        public bool m_recover = true;
     }
 
     public string m_name = "";
     public string m_description = "";
     public Sprite m_icon;
-    public PieceCategory m_category;
     public Requirement[] m_resources = new Requirement[0];
 }
 
