@@ -101,14 +101,10 @@ namespace UnityEngine
         [SerializeField] AudioClip m_Clip;
         [SerializeField] bool m_PlayOnAwake = true;
         [SerializeField] float m_SpatialBlend, m_MaxDistance = 500f;
-        float m_StartTime;
 
         public AudioClip clip { get { return m_Clip; } set { m_Clip = value; } }
         public bool playOnAwake { get { return m_PlayOnAwake; } set { m_PlayOnAwake = value; } }
         public float spatialBlend { get { return m_SpatialBlend; } set { m_SpatialBlend = Mathf.Clamp01(value); } }
         public float maxDistance { get { return m_MaxDistance; } set { m_MaxDistance = value; } }
-        public void Play() { if (isActiveAndEnabled) { m_StartTime = Time.time; } }
-        public void Stop() { }
-        internal override void OnEngineActive(bool active) { if (active && m_PlayOnAwake && enabled) Play(); else if (!active) Stop(); }
     }
 }

@@ -190,14 +190,11 @@ namespace UnityEngine
     public class Component : Object
     {
         internal GameObject m_GameObject;
-        internal bool m_EngineActive;
 
         public GameObject gameObject { get { return m_GameObject; } }
         public Transform transform { get { return m_GameObject != null ? m_GameObject.transform : null; } }
         internal override string GetName() { return m_GameObject != null ? m_GameObject.name : base.GetName(); }
         internal override void SetName(string value) { if (m_GameObject != null) m_GameObject.name = value; else base.SetName(value); }
-        // Engine parts (particles, audio) react to their object becoming active or inactive.
-        internal virtual void OnEngineActive(bool active) { }
 
         public T GetComponent<T>() { return m_GameObject.GetComponent<T>(); }
         public T[] GetComponents<T>() { return m_GameObject.GetComponents<T>(); }
@@ -466,11 +463,6 @@ namespace UnityEngine
                 if (en && !mb.m_OnEnabled) { mb.m_OnEnabled = true; Send(mb, "OnEnable"); }
                 else if (!en && mb.m_OnEnabled) { mb.m_OnEnabled = false; Send(mb, "OnDisable"); }
             }
-            else if (active != c.m_EngineActive)
-            {
-                c.m_EngineActive = active;
-                c.OnEngineActive(active);
-            }
         }
 
         // Brings every component under go in line with its active state (Awake, OnEnable, OnDisable).
@@ -529,7 +521,6 @@ namespace UnityEngine
         static void Disable(Component c)
         {
             if (c is MonoBehaviour mb) { if (mb.m_OnEnabled) { mb.m_OnEnabled = false; Send(mb, "OnDisable"); } }
-            else if (c.m_EngineActive) { c.m_EngineActive = false; c.OnEngineActive(false); }
         }
 
         // ---- copies (Instantiate) ----

@@ -359,15 +359,12 @@ namespace UnityEngine
         [SerializeField] internal ShapeData m_Shape = new ShapeData();
         [SerializeField] internal ColorData m_ColorOverLifetime = new ColorData();
         [SerializeField] internal SizeData m_SizeOverLifetime = new SizeData();
-        bool m_Playing;
 
         public MainModule main { get { return new MainModule(this); } }
         public EmissionModule emission { get { return new EmissionModule(this); } }
         public ShapeModule shape { get { return new ShapeModule(this); } }
         public ColorOverLifetimeModule colorOverLifetime { get { return new ColorOverLifetimeModule(this); } }
         public SizeOverLifetimeModule sizeOverLifetime { get { return new SizeOverLifetimeModule(this); } }
-
-        internal override void OnEngineActive(bool active) { m_Playing = active && m_Main.playOnAwake; }
 
         public struct MainModule
         {
