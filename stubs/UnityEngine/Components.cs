@@ -1,4 +1,4 @@
-// Plain stand-in of the Unity engine written for this project: colliders, physics queries, layers, rigidbodies, audio.
+// Plain stand-in of the Unity engine written for this project: colliders, physics queries, layers, audio.
 using System;
 using System.Collections.Generic;
 

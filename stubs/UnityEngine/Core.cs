@@ -66,7 +66,6 @@ namespace UnityEngine
         internal readonly List<Component> m_Components = new List<Component>();
         internal bool m_ActiveSelf = true, m_Dying;
         int m_Layer;
-        string m_Tag = "Untagged";
 
         public GameObject() : this("New Game Object") { }
         public GameObject(string name) { this.name = name; Attach(new Transform()); }
@@ -77,7 +76,6 @@ namespace UnityEngine
 
         public Transform transform { get { return (Transform)m_Components[0]; } }
         public int layer { get { return m_Layer; } set { m_Layer = value; } }
-        public string tag { get { return m_Tag; } set { m_Tag = value ?? "Untagged"; } }
         public bool activeSelf { get { return m_ActiveSelf; } }
         public bool activeInHierarchy
         {
@@ -326,7 +324,6 @@ namespace UnityEngine
         {
             Time.deltaTime = deltaTime * Time.timeScale;
             Time.time += Time.deltaTime;
-            Time.frameCount++;
             Object.s_All.RemoveAll(o => o.m_Destroyed);
             var live = new List<MonoBehaviour>();
             foreach (var o in Object.s_All.ToArray())
@@ -348,7 +345,6 @@ namespace UnityEngine
             Object.s_All.Clear();
             Time.time = 0f;
             Time.deltaTime = 0f;
-            Time.frameCount = 0;
             Random.InitState(0);
             OnReset?.Invoke();
         }
@@ -359,7 +355,6 @@ namespace UnityEngine
         public static float time { get; internal set; }
         public static float deltaTime { get; internal set; }
         public static float timeScale { get; set; } = 1f;
-        public static int frameCount { get; internal set; }
     }
 
     public static class Random
@@ -554,7 +549,6 @@ namespace UnityEngine
             if (src.transform is RectTransform) go.ReplaceTransform(new RectTransform());
             go.m_ActiveSelf = src.m_ActiveSelf;
             go.layer = src.layer;
-            go.tag = src.tag;
             map[src] = go;
             map[src.transform] = go.transform;
             foreach (var c in src.m_Components)

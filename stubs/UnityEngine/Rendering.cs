@@ -94,7 +94,6 @@ namespace UnityEngine
         Shader m_Shader;
         readonly Dictionary<string, object> m_Props = new Dictionary<string, object>();
         readonly HashSet<string> m_Keywords = new HashSet<string>();
-        int m_RenderQueue = -1;
 
         public Material(Shader shader)
         {
@@ -125,7 +124,6 @@ namespace UnityEngine
             m_Props.Clear();
             foreach (var kv in mat.m_Props) m_Props[kv.Key] = kv.Value;
             shaderKeywords = mat.shaderKeywords;
-            m_RenderQueue = mat.m_RenderQueue;
         }
         internal override Object CloneObject() { return new Material(this); }
     }
