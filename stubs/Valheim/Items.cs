@@ -66,13 +66,12 @@ public partial class ItemDrop : MonoBehaviour
 
 public partial class Inventory
 {
-    public string m_name;
     public int m_width, m_height;
     private readonly List<ItemDrop.ItemData> m_inventory = new List<ItemDrop.ItemData>();
     // Told of every item that enters the inventory.
     public Action<ItemDrop.ItemData> m_onAdded;
 
-    public Inventory(string name, Sprite bkg, int w, int h) { m_name = name; m_width = w; m_height = h; }
+    public Inventory(string name, Sprite bkg, int w, int h) { m_width = w; m_height = h; }
     public List<ItemDrop.ItemData> GetAllItems() { return m_inventory; }
     public bool ContainsItem(ItemDrop.ItemData item) { return m_inventory.Contains(item); }
 

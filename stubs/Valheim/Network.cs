@@ -21,19 +21,14 @@ public partial class ZNet : MonoBehaviour
 
 public partial struct ZDOID
 {
-    public long m_userID;
-    public uint m_id;
-    public ZDOID(long userID, uint id) { m_userID = userID; m_id = id; }
 }
 
 public partial class ZDO
 {
-    private static uint s_nextId = 1;
-    public ZDOID m_uid;
     private long m_owner;
     private readonly Dictionary<string, object> m_values = new Dictionary<string, object>();
 
-    public ZDO(long owner) { m_owner = owner; m_uid = new ZDOID(owner, s_nextId++); }
+    public ZDO(long owner) { m_owner = owner; }
     public bool IsOwner() { return m_owner == ZNet.LocalUID(); }
     public long GetOwner() { return m_owner; }
 

@@ -109,13 +109,11 @@ internal static partial class VanillaPrefabs
 
         GameObject cauldron = PieceGo("piece_cauldron", "$piece_cauldron", "Bronze:10", new Vector3(1f, 0.8f, 1f));
         CraftingStation cs = Station(cauldron);
-        cs.m_craftRequireFire = true;
         cs.m_fireCheckPoints = new[] { New("firecheck", cauldron.transform).transform };
         Particles(cauldron, "steam", "steam").transform.localPosition = new Vector3(0f, 0.8f, 0f);
 
         GameObject pit = PieceGo("fire_pit", "$piece_firepit", "Stone:5,Wood:2", new Vector3(1f, 0.3f, 1f));
         Fireplace fire = pit.AddComponent<Fireplace>();
-        fire.m_name = "$piece_firepit";
         fire.m_fuelItem = Drop("Wood");
         fire.m_fuelAddedEffects = Fx("vfx_FireAddFuel");
         fire.m_enabledObject = New("_enabled", pit.transform);
@@ -152,7 +150,6 @@ internal static partial class VanillaPrefabs
         Station(PieceGo("piece_preptable", "$piece_preptable", "Wood:10", new Vector3(2f, 1f, 1f)));
         GameObject oven = PieceGo("piece_oven", "$piece_oven", "Stone:15,Iron:4", new Vector3(1.5f, 1.5f, 1.5f));
         CookingStation ovenStation = oven.AddComponent<CookingStation>();
-        ovenStation.m_name = "$piece_oven";
         ovenStation.m_conversion.Add(new CookingStation.ItemConversion { m_from = Drop("BreadDough"), m_to = Drop("Bread"), m_cookTime = 50f });
 
         PieceTable hammer = Table("_HammerPieceTable", bench, ext, cauldron, pit, fermenter, s_byName["piece_MeadCauldron"], s_byName["piece_preptable"], oven);
@@ -171,7 +168,7 @@ internal static partial class VanillaPrefabs
         Item("Feaster", ItemType.Tool, 0f, 0f, 0f).m_itemData.m_shared.m_buildPieces = Table("_FeasterPieceTable", servings.ToArray());
 
         GameObject chest = PieceGo("TreasureChest_forestcrypt", "$piece_chesttreasure", "Wood:10", new Vector3(1f, 0.6f, 0.6f));
-        chest.AddComponent<Container>().m_name = "$piece_chesttreasure";
+        chest.AddComponent<Container>();
     }
 
     private static void BuildCreatures()
@@ -200,7 +197,6 @@ internal static partial class VanillaPrefabs
         GameObject haldor = New("Haldor");
         haldor.AddComponent<ZNetView>();
         Trader trader = haldor.AddComponent<Trader>();
-        trader.m_name = "$npc_haldor";
         trader.m_items.Add(new Trader.TradeItem { m_prefab = Drop("FishingBait"), m_stack = 20, m_price = 10 });
     }
 

@@ -16,7 +16,7 @@ internal static partial class VanillaPrefabs
         Collider(draugr, new Vector3(0.6f, 1.8f, 0.6f));
 
         GameObject chest = PieceGo("piece_chest_wood", "$piece_chestwood", "Wood:10", new Vector3(1f, 0.6f, 0.6f));
-        chest.AddComponent<Container>().m_name = "$piece_chestwood";
+        chest.AddComponent<Container>();
     }
 }
 

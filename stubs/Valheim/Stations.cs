@@ -27,7 +27,6 @@ public partial class PieceTable : MonoBehaviour
 public partial class CraftingStation : MonoBehaviour
 {
     public string m_name = "";
-    public bool m_craftRequireFire;
     public Transform[] m_fireCheckPoints = new Transform[0];
 
     // Level 1 plus one for each kind of extension standing in reach of this station.
@@ -69,7 +68,6 @@ public partial class CookingStation : MonoBehaviour
         public float m_cookTime = 10f;
     }
 
-    public string m_name = "";
     public List<ItemConversion> m_conversion = new List<ItemConversion>();
 }
 
@@ -182,7 +180,6 @@ public partial class Fermenter : MonoBehaviour
 
 public partial class Fireplace : MonoBehaviour
 {
-    public string m_name = "";
     public float m_maxFuel = 10f;
     public float m_secPerFuel = 5000f;
     public float m_startFuel = 3f;
@@ -220,7 +217,6 @@ public partial class Feast : MonoBehaviour
 // Opening asks the owner, who answers with OpenRespons (granted when nobody else has it open).
 public partial class Container : MonoBehaviour
 {
-    public string m_name = "";
     public int m_width = 3;
     public int m_height = 2;
     private ZNetView m_nview;
@@ -230,7 +226,7 @@ public partial class Container : MonoBehaviour
     private void Awake()
     {
         m_nview = GetComponent<ZNetView>();
-        m_inventory = new Inventory(m_name, null, m_width, m_height);
+        m_inventory = new Inventory(name, null, m_width, m_height);
         if (m_nview != null && m_nview.IsValid())
         {
             m_nview.Register<long>("RequestOpen", RPC_RequestOpen);
@@ -267,7 +263,6 @@ public partial class Trader : MonoBehaviour
         public string m_requiredGlobalKey = "";
     }
 
-    public string m_name = "";
     public List<TradeItem> m_items = new List<TradeItem>();
 
     // The wares on offer: those without a key, and those whose global key the world has.

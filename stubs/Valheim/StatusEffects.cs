@@ -139,14 +139,14 @@ public partial class HitData
     [Serializable]
     public partial struct DamageTypes
     {
-        public float m_damage, m_blunt, m_slash, m_pierce, m_chop, m_pickaxe, m_fire, m_frost, m_lightning, m_poison, m_spirit;
+        public float m_damage, m_blunt, m_slash, m_pierce, m_fire, m_frost, m_lightning, m_poison, m_spirit;
 
         public float GetTotalDamage() { return m_damage + m_blunt + m_slash + m_pierce + m_fire + m_frost + m_lightning + m_poison + m_spirit; }
 
         public void Modify(float multiplier)
         {
             m_damage *= multiplier; m_blunt *= multiplier; m_slash *= multiplier; m_pierce *= multiplier;
-            m_chop *= multiplier; m_pickaxe *= multiplier; m_fire *= multiplier; m_frost *= multiplier;
+            m_fire *= multiplier; m_frost *= multiplier;
             m_lightning *= multiplier; m_poison *= multiplier; m_spirit *= multiplier;
         }
     }
