@@ -77,19 +77,8 @@ namespace UnityEngine.EventSystems
     {
     }
 
-    public class EventSystem : UIBehaviour
+    public class PointerEventData
     {
-        public static EventSystem current { get; set; }
-    }
-
-    public class BaseEventData
-    {
-        public BaseEventData(EventSystem eventSystem) { }
-    }
-
-    public class PointerEventData : BaseEventData
-    {
-        public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
         public GameObject pointerEnter { get; set; }
     }
 
@@ -101,7 +90,7 @@ namespace UnityEngine.EventSystems
         static void Send<T>(GameObject go, Action<T, PointerEventData> call) where T : IEventSystemHandler
         {
             if (go == null) return;
-            var data = new PointerEventData(EventSystem.current) { pointerEnter = go };
+            var data = new PointerEventData { pointerEnter = go };
             foreach (var h in go.GetComponents<T>())
                 if (!(h is Behaviour b) || b.isActiveAndEnabled) call(h, data);
         }
