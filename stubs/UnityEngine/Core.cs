@@ -59,7 +59,6 @@ namespace UnityEngine
 
         public static void Destroy(Object obj) { Engine.Destroy(obj); }
         public static void DestroyImmediate(Object obj) { Engine.Destroy(obj); }
-        public static void DontDestroyOnLoad(Object target) { }
     }
 
     public sealed class GameObject : Object
@@ -67,7 +66,6 @@ namespace UnityEngine
         internal readonly List<Component> m_Components = new List<Component>();
         internal bool m_ActiveSelf = true, m_Dying;
         int m_Layer;
-        string m_Tag = "Untagged";
 
         public GameObject() : this("New Game Object") { }
         public GameObject(string name) { this.name = name; Attach(new Transform()); }
@@ -78,7 +76,6 @@ namespace UnityEngine
 
         public Transform transform { get { return (Transform)m_Components[0]; } }
         public int layer { get { return m_Layer; } set { m_Layer = value; } }
-        public string tag { get { return m_Tag; } set { m_Tag = value ?? "Untagged"; } }
         public bool activeSelf { get { return m_ActiveSelf; } }
         public bool activeInHierarchy
         {
@@ -191,14 +188,11 @@ namespace UnityEngine
     public class Component : Object
     {
         internal GameObject m_GameObject;
-        internal bool m_EngineActive;
 
         public GameObject gameObject { get { return m_GameObject; } }
         public Transform transform { get { return m_GameObject != null ? m_GameObject.transform : null; } }
         internal override string GetName() { return m_GameObject != null ? m_GameObject.name : base.GetName(); }
         internal override void SetName(string value) { if (m_GameObject != null) m_GameObject.name = value; else base.SetName(value); }
-        // Engine parts (particles, audio) react to their object becoming active or inactive.
-        internal virtual void OnEngineActive(bool active) { }
 
         public T GetComponent<T>() { return m_GameObject.GetComponent<T>(); }
         public T[] GetComponents<T>() { return m_GameObject.GetComponents<T>(); }
@@ -330,7 +324,6 @@ namespace UnityEngine
         {
             Time.deltaTime = deltaTime * Time.timeScale;
             Time.time += Time.deltaTime;
-            Time.frameCount++;
             Object.s_All.RemoveAll(o => o.m_Destroyed);
             var live = new List<MonoBehaviour>();
             foreach (var o in Object.s_All.ToArray())
@@ -352,7 +345,6 @@ namespace UnityEngine
             Object.s_All.Clear();
             Time.time = 0f;
             Time.deltaTime = 0f;
-            Time.frameCount = 0;
             Random.InitState(0);
             OnReset?.Invoke();
         }
@@ -363,7 +355,6 @@ namespace UnityEngine
         public static float time { get; internal set; }
         public static float deltaTime { get; internal set; }
         public static float timeScale { get; set; } = 1f;
-        public static int frameCount { get; internal set; }
     }
 
     public static class Random
@@ -467,11 +458,6 @@ namespace UnityEngine
                 if (en && !mb.m_OnEnabled) { mb.m_OnEnabled = true; Send(mb, "OnEnable"); }
                 else if (!en && mb.m_OnEnabled) { mb.m_OnEnabled = false; Send(mb, "OnDisable"); }
             }
-            else if (active != c.m_EngineActive)
-            {
-                c.m_EngineActive = active;
-                c.OnEngineActive(active);
-            }
         }
 
         // Brings every component under go in line with its active state (Awake, OnEnable, OnDisable).
@@ -530,7 +516,6 @@ namespace UnityEngine
         static void Disable(Component c)
         {
             if (c is MonoBehaviour mb) { if (mb.m_OnEnabled) { mb.m_OnEnabled = false; Send(mb, "OnDisable"); } }
-            else if (c.m_EngineActive) { c.m_EngineActive = false; c.OnEngineActive(false); }
         }
 
         // ---- copies (Instantiate) ----
@@ -564,7 +549,6 @@ namespace UnityEngine
             if (src.transform is RectTransform) go.ReplaceTransform(new RectTransform());
             go.m_ActiveSelf = src.m_ActiveSelf;
             go.layer = src.layer;
-            go.tag = src.tag;
             map[src] = go;
             map[src.transform] = go.transform;
             foreach (var c in src.m_Components)

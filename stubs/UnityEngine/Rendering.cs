@@ -94,7 +94,6 @@ namespace UnityEngine
         Shader m_Shader;
         readonly Dictionary<string, object> m_Props = new Dictionary<string, object>();
         readonly HashSet<string> m_Keywords = new HashSet<string>();
-        int m_RenderQueue = -1;
 
         public Material(Shader shader)
         {
@@ -125,7 +124,6 @@ namespace UnityEngine
             m_Props.Clear();
             foreach (var kv in mat.m_Props) m_Props[kv.Key] = kv.Value;
             shaderKeywords = mat.shaderKeywords;
-            m_RenderQueue = mat.m_RenderQueue;
         }
         internal override Object CloneObject() { return new Material(this); }
     }
@@ -359,15 +357,12 @@ namespace UnityEngine
         [SerializeField] internal ShapeData m_Shape = new ShapeData();
         [SerializeField] internal ColorData m_ColorOverLifetime = new ColorData();
         [SerializeField] internal SizeData m_SizeOverLifetime = new SizeData();
-        bool m_Playing;
 
         public MainModule main { get { return new MainModule(this); } }
         public EmissionModule emission { get { return new EmissionModule(this); } }
         public ShapeModule shape { get { return new ShapeModule(this); } }
         public ColorOverLifetimeModule colorOverLifetime { get { return new ColorOverLifetimeModule(this); } }
         public SizeOverLifetimeModule sizeOverLifetime { get { return new SizeOverLifetimeModule(this); } }
-
-        internal override void OnEngineActive(bool active) { m_Playing = active && m_Main.playOnAwake; }
 
         public struct MainModule
         {
