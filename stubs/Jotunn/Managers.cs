@@ -209,6 +209,8 @@ namespace Jotunn.Managers
             if (piece.Config != null)
             {
                 piece.Piece.m_resources = piece.Config.Requirements.ToRequirements(piece.PiecePrefab.name);
+                Piece.PieceCategory category;
+                if (!string.IsNullOrEmpty(piece.Config.Category) && Enum.TryParse(piece.Config.Category, out category)) { piece.Piece.m_category = category; }
             }
             if (!table.m_pieces.Contains(piece.PiecePrefab)) { table.m_pieces.Add(piece.PiecePrefab); }
         }

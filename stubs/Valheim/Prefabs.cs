@@ -160,6 +160,7 @@ internal static partial class VanillaPrefabs
         foreach (string f in Feasts)
         {
             GameObject p = PieceGo("piece_" + f.ToLowerInvariant(), "$item_" + f.ToLowerInvariant(), f + "_Material:1", new Vector3(0.8f, 0.15f, 0.8f));
+            p.GetComponent<Piece>().m_category = Piece.PieceCategory.Feasts;
             Feast feast = p.AddComponent<Feast>();
             feast.m_foodItem = Drop(f);
             feast.m_eatEffect = Fx("sfx_eat");
@@ -274,6 +275,7 @@ internal static partial class VanillaPrefabs
         Piece piece = go.AddComponent<Piece>();
         piece.m_name = title;
         Name(title, name);
+        piece.m_category = Piece.PieceCategory.Crafting;
         List<Piece.Requirement> reqs = new List<Piece.Requirement>();
         foreach (string r in resources.Split(','))
         {

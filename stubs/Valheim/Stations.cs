@@ -6,6 +6,8 @@ using UnityEngine;
 
 public partial class Piece : MonoBehaviour
 {
+    public enum PieceCategory { Crafting = 1, Feasts = 5 }
+
     [Serializable]
     public partial class Requirement
     {
@@ -16,6 +18,7 @@ public partial class Piece : MonoBehaviour
     public string m_name = "";
     public string m_description = "";
     public Sprite m_icon;
+    public PieceCategory m_category;
     public Requirement[] m_resources = new Requirement[0];
 }
 
