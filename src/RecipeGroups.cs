@@ -384,7 +384,7 @@ namespace VikingFoodPlus
                 }
 
                 // victory items: shown rows first, then greyed "???" rows for bosses not yet beaten
-                if (VictoryItems.Count > 0)
+                if (VictoryItems.Count > 0 || victories.Count > 0)
                 {
                     var lockedV = new List<string[]>();
                     foreach (var vi in VictoryItems)

@@ -342,12 +342,11 @@ namespace VikingFoodPlus
             var requirements = new List<RequirementConfig>();
             foreach (string entry in ingredients[food.Id].Value.Split(','))
             {
-                string[] parts = entry.Split(':');
+                string[] parts = entry.Trim().Split(':');
                 if (parts.Length != 2) throw new Exception("Invalid ingredient " + entry);
                 string prefab = parts[0];
                 if (PrefabManager.Instance.GetPrefab(prefab) == null) throw new Exception("Missing ingredient prefab: " + prefab);
-                // Unlike ParseRequirements, entries here are not trimmed, and a bad amount throws
-                // instead of being skipped.
+                // Unlike ParseRequirements, a bad amount throws instead of being skipped.
                 requirements.Add(new RequirementConfig(prefab, int.Parse(parts[1]), 0, true));
             }
             if (food.Id == "HeartyFlatbread") RegisterFlatbreadDough();

@@ -204,7 +204,7 @@ namespace VikingFoodPlus
                 EffDe="Fester Stand", EffEn="Firm stance", TipDe="Du taumelst 25 % seltener.", TipEn="You stagger 25% less.",
                 BiomeDe="Hoher Norden", BiomeEn="Deep North", Effect="stagger", EffectValue=-0.25f,
                 Loot="deepnorth,morkhalla", Trader="haldor",
-                BossKey="defeated_frozenking_p3", BossDe="Kall Fimbulbringer", BossEn="Kall Fimbulbringer",
+                BossKey="defeated_frozenking", BossDe="Kall Fimbulbringer", BossEn="Kall Fimbulbringer",
                 Seal=new Color(0.3f,0.55f,0.75f) },
         };
         /// <summary>

@@ -685,7 +685,7 @@ namespace VikingFoodPlus
             var requirements = new List<RequirementConfig>();
             foreach (string entry in ingredients[food.Id].Value.Split(','))
             {
-                string[] kv = entry.Split(':');
+                string[] kv = entry.Trim().Split(':');
                 if (kv.Length != 2) throw new Exception("Invalid ingredient " + entry);
                 string dependency = kv[0];
                 if (PrefabManager.Instance.GetPrefab(dependency) == null) throw new Exception("Missing ingredient prefab: " + dependency);

@@ -27,8 +27,11 @@ namespace VikingFoodPlus.Tests
         [Fact]
         public void ConfigFileValueIsWhatRegistrationUses()
         {
-            Host.Load("English", "Dish - BoarHerbRoast|Health|77", "Dish - BerryMash|Enabled|false");
+            Host.Load("English", "Dish - BoarHerbRoast|Health|77", "Dish - BoarHerbRoast|Ingredients|TrophyBoar:1, Dandelion:5, Honey:3",
+                "Dish - BerryMash|Enabled|false");
             Assert.Equal(77f, Host.Prefab("VFP_BoarHerbRoast").GetComponent<ItemDrop>().m_itemData.m_shared.m_food);
+            Recipe boar = ObjectDB.instance.m_recipes.Single(r => r.name == "Recipe_VFP_BoarHerbRoast");
+            Assert.Equal(new[] { "TrophyBoar:1", "Dandelion:5", "Honey:3" }, boar.m_resources.Select(q => q.m_resItem.name + ":" + q.m_amount));
             Assert.Null(Host.Prefab("VFP_BerryMash"));
         }
     }

@@ -103,6 +103,10 @@ namespace VikingFoodPlus.Tests
             ZoneSystem.instance.SetGlobalKey("defeated_gdking");
             Assert.Contains("VFP_Scroll_GraveShroom:300", wares());
             Assert.DoesNotContain(wares(), w => w.StartsWith("VFP_Scroll_BogBloodSausage"));
+
+            // Derselbe Bosssieg schaltet Rolle und Siegesmahl frei.
+            ZoneSystem.instance.SetGlobalKey("defeated_frozenking");
+            Assert.Contains("VFP_Scroll_YmirPancakeTower:300", wares());
         }
 
         [Fact]
