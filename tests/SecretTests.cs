@@ -104,7 +104,7 @@ namespace VikingFoodPlus.Tests
             Assert.Contains("VFP_Scroll_GraveShroom:300", wares());
             Assert.DoesNotContain(wares(), w => w.StartsWith("VFP_Scroll_BogBloodSausage"));
 
-            // Derselbe Bosssieg schaltet Rolle und Siegesmahl frei.
+            // Der Schluessel des Fimbul-Siegesmahls gibt auch die Ymir-Rolle frei.
             ZoneSystem.instance.SetGlobalKey("defeated_frozenking");
             Assert.Contains("VFP_Scroll_YmirPancakeTower:300", wares());
         }
