@@ -151,7 +151,7 @@ namespace VikingFoodPlus
         {
             // Matched either by station name or by prefab name prefix; StartsWith also accepts
             // instance names with a suffix such as "(Clone)".
-            return cs != null && (cs.m_name == "$vfp_station" || cs.gameObject.name.StartsWith("VFP_RuneCauldron"));
+            return cs != null && (cs.m_name == CauldronCooking.StationName || cs.gameObject.name.StartsWith("VFP_RuneCauldron"));
         }
 
         /// <summary>The rune cauldron or one of the vanilla cooking stations, matched by prefab name

@@ -260,25 +260,25 @@ namespace VikingFoodPlus
         private void BindSecretConfig()
         {
             Self = this;
-            secretsEnabled = Config.Bind("4 - Secret Recipes", "Enabled", true,
+            secretsEnabled = Config.Bind(SecSecret, "Enabled", true,
                 "Geheimrezepte (Grabpilz, Blutwurst, Roulade, Spiegelei, Pilzlaib, "
                 + "Schwefelspieß, Pfannkuchenturm). Neustart noetig.");
-            secretsNeedScroll = Config.Bind("4 - Secret Recipes", "NeedScroll", true,
+            secretsNeedScroll = Config.Bind(SecSecret, "NeedScroll", true,
                 "true = Geheimrezepte muessen per Rezeptrolle gelernt werden. false = "
                 + "sie werden wie normale Rezepte freigeschaltet. Neustart noetig.");
-            scrollChance = Config.Bind("4 - Secret Recipes", "ScrollChance", 0.12f,
+            scrollChance = Config.Bind(SecSecret, "ScrollChance", 0.12f,
                 new BepInEx.Configuration.ConfigDescription(
                 "Chance, dass eine passende Truhe beim ersten Oeffnen eine Rezeptrolle "
                 + "enthaelt (0.12 = 12 %). Jede Truhe wuerfelt einmal, wenn sie zum ersten "
                 + "Mal geoeffnet wird. Kennt man das Rezept schon, kommt die Rolle nicht "
                 + "mehr. Sofort wirksam.",
                 new BepInEx.Configuration.AcceptableValueRange<float>(0f, 1f)));
-            scrollPrice = Config.Bind("4 - Secret Recipes", "ScrollPrice", 250,
+            scrollPrice = Config.Bind(SecSecret, "ScrollPrice", 250,
                 new BepInEx.Configuration.ConfigDescription(
                 "Preis einer Rezeptrolle bei Haldor in Muenzen (verfuegbar nach dem Sieg "
                 + "ueber den Biom-Boss). Neustart noetig.",
                 new BepInEx.Configuration.AcceptableValueRange<int>(1, 5000)));
-            secretsLogChests = Config.Bind("4 - Secret Recipes", "LogChests", false,
+            secretsLogChests = Config.Bind(SecSecret, "LogChests", false,
                 "true = schreibt beim ersten Oeffnen jeder Truhe ihren Namen und den "
                 + "Rollen-Wurf ins Log (passt, Wurf, Rezept schon bekannt). Hilft bei der "
                 + "Fehlersuche und beim Anpassen der Fundorte.");
@@ -452,7 +452,7 @@ namespace VikingFoodPlus
             se.m_name = "$" + key + "_eff";
             se.m_tooltip = "$" + key + "_tip";
             // The buff lasts 600 s regardless of the configured food duration.
-            se.m_ttl = 600f;
+            se.m_ttl = BuffDuration;
             if (icon != null) se.m_icon = icon;
             // An unknown effect name still registers an effect, just without any modifier.
             switch (sp.Effect)

@@ -185,7 +185,7 @@ namespace VikingFoodPlus
             foreach (var renderer in ext.GetComponentsInChildren<Renderer>(true)) renderer.enabled = false;
             Decorate(ext, style);
             if (ext.GetComponent<Fermenter>() != null) { try { SetupBarrelStates(ext); } catch (Exception e) { Logger.LogWarning("Gaerfass-Zustaende: " + e.Message); } }
-            ext.transform.localScale = Vector3.one * 1f;
+            ext.transform.localScale = Vector3.one * ExtensionScale;
             PieceManager.Instance.AddPiece(new CustomPiece(ext, true, new PieceConfig
                 {
                     PieceTable = "_HammerPieceTable",

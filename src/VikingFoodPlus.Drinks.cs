@@ -465,7 +465,7 @@ namespace VikingFoodPlus
             effect.m_ttl = drinkDuration[d.Id].Value;
             // Kegs use sound variant 2 and single meads use 1; the vanilla mead start effect is
             // used only when no custom sound was built.
-            EffectList soundVariant = GetDrinkSound(d.Group ? 2 : 1);
+            EffectList soundVariant = GetDrinkSound(d.Group ? KegSoundVariant : DrinkSoundVariant);
             if (soundVariant != null)
             {
                 effect.m_startEffects = soundVariant;
@@ -486,7 +486,7 @@ namespace VikingFoodPlus
             }
             if (d.Id == "Skald")
             {
-                effect.m_raiseSkill = (Skills.SkillType)999;
+                effect.m_raiseSkill = Skills.SkillType.All;
                 // The skill raise modifier equals the configured strength.
                 effect.m_raiseSkillModifier = effect.BaseStrength;
             }

@@ -66,7 +66,7 @@ namespace VikingFoodPlus
             if (station == null) throw new System.Exception("piece_cauldron missing");
             var cs = station.GetComponent<CraftingStation>();
             if (cs == null) throw new System.Exception("CraftingStation missing");
-            cs.m_name = "$vfp_station";
+            cs.m_name = CauldronCooking.StationName;
             var piece = station.GetComponent<Piece>();
             piece.m_name = "$vfp_station";
             piece.m_description = "$vfp_station_desc";
