@@ -287,13 +287,13 @@ namespace VikingFoodPlus
             // Needs room for one whole unit: 9.5 of 10 is refused, 9.0 is accepted.
             if (GetFuel() > MaxFuel - 1f)
             {
-                ((Character)user).Message(MessageHud.MessageType.Center, Loc("$msg_cantaddmore"), 0, null, false);
+                user.Message(MessageHud.MessageType.Center, Loc("$msg_cantaddmore"), 0, null, false);
                 return false;
             }
             Inventory inventory = user.GetInventory();
             if (inventory == null || inventory.CountItems(FuelItemName, -1, true) <= 0)
             {
-                ((Character)user).Message(MessageHud.MessageType.Center, Loc("$msg_outof " + FuelItemName), 0, null, false);
+                user.Message(MessageHud.MessageType.Center, Loc("$msg_outof " + FuelItemName), 0, null, false);
                 return false;
             }
             inventory.RemoveItem(FuelItemName, 1, -1, true);
@@ -308,7 +308,7 @@ namespace VikingFoodPlus
                 }
             }
             catch (Exception) { }
-            ((Character)user).Message(MessageHud.MessageType.Center, Loc("$msg_fireadding", FuelItemName), 0, null, false);
+            user.Message(MessageHud.MessageType.Center, Loc("$msg_fireadding", FuelItemName), 0, null, false);
             return true;
         }
     }

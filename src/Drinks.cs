@@ -199,7 +199,7 @@ namespace VikingFoodPlus
             foreach (Player p in near)
             {
                 // Any other player within 10 m counts; only the character itself is excluded.
-                if (p != null && p != (Player)c)
+                if (p != null && p != c)
                 {
                     return true;
                 }
@@ -296,7 +296,7 @@ namespace VikingFoodPlus
                     return;
                 }
                 // nur beim lokalen Spieler wuerfeln
-                if (__0 == null || __0 != (Humanoid)Player.m_localPlayer)
+                if (__0 == null || __0 != Player.m_localPlayer)
                 {
                     return;
                 }
@@ -320,11 +320,11 @@ namespace VikingFoodPlus
                 Player p = Player.m_localPlayer;
                 // Only the ship the local player is steering is affected. Factors already at 1 are
                 // left as they are.
-                if (p == null || __result >= 1f || (Ship)p.GetControlledShip() != __instance)
+                if (p == null || __result >= 1f || p.GetControlledShip() != __instance)
                 {
                     return;
                 }
-                SE_VFPDrink d = Get((Character)p, "Helmsman");
+                SE_VFPDrink d = Get(p, "Helmsman");
                 if (d != null)
                 {
                     // Example: a factor of 0.5 with Strength 0.4 becomes 0.7, capped at 1.

@@ -67,7 +67,7 @@ namespace VikingFoodPlus
                 }
                 // Example: "Ihr feiert den Sieg über" + " " + "Moder" + "!"
                 string text = CauldronFire.Loc("$vfp_victory_msg") + " " + CauldronFire.Loc("$" + __state + "_boss") + "!";
-                ((Character)__instance).Message(MessageHud.MessageType.Center, text, 0, null, false);
+                __instance.Message(MessageHud.MessageType.Center, text, 0, null, false);
             }
         }
 
