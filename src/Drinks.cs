@@ -341,8 +341,7 @@ namespace VikingFoodPlus
             {
                 // Rower strengths of everyone aboard are added up. Two players at 0.1 give 0.2,
                 // capped by RowerMax.
-                object list = ShipPlayers != null ? ShipPlayers.GetValue(__instance) : null;
-                System.Collections.IList players = list as System.Collections.IList;
+                System.Collections.IList players = ShipPlayers != null ? ShipPlayers.GetValue(__instance) as System.Collections.IList : null;
                 if (players == null || players.Count == 0)
                 {
                     return;

@@ -350,7 +350,7 @@ namespace VikingFoodPlus
                         if (string.IsNullOrEmpty(gSecret) || gSecret.StartsWith("[") || gSecret.StartsWith("$")) gSecret = "Geheimrezepte";
                         int total = SecretItems.Count;
                         // Example: 5 SecretItems with 2 locked gives "(3/5)".
-                        int known = (total - lockedSecrets.Count);
+                        int known = total - lockedSecrets.Count;
                         headers.Add(MakeHeader(gui, (SecretOpen ? "▼ " : "▶ ") + gSecret + " (" + known + "/" + total + ")",
                             row++, () => { SecretOpen = !SecretOpen; Refresh(gui); }));
                         if (SecretOpen) foreach (object it in secrets) Place(elementProp.GetValue(it, null) as GameObject, row++, space);
@@ -738,8 +738,7 @@ namespace VikingFoodPlus
                 // Listeners the prefab carries are removed so that a click runs only the group
                 // action.
                 btn.onClick.RemoveAllListeners();
-                Action a = onClick;
-                btn.onClick.AddListener(() => a());
+                btn.onClick.AddListener(() => onClick());
             }
             return go;
         }

@@ -393,10 +393,9 @@ namespace VikingFoodPlus
                 reqs.Add(new Jotunn.Configs.RequirementConfig(kv[0], n, 0, true));
             }
             if (reqs.Count == 0) throw new Exception("keine gueltigen Zutaten");
-            string[] stations = CookingStations();
             // One recipe per cooking station. The main station keeps the plain name and any other
             // gets the "_Cauldron" suffix.
-            foreach (string station in stations)
+            foreach (string station in CookingStations())
                 Jotunn.Managers.ItemManager.Instance.AddRecipe(new Jotunn.Entities.CustomRecipe(
                     new Jotunn.Configs.RecipeConfig {
                         Name = "Recipe_" + itemName + (station == Station ? "" : "_Cauldron"),

@@ -276,14 +276,13 @@ namespace VikingFoodPlus
             // extent 0.5 give factor 0.4.
             float factor = extent > 0.001f ? (dishSoll / ls) / extent : 1f;
             float extraDown = 0f;
-            float wsLossy = Mathf.Abs(anchor.lossyScale.x) > 1e-5f ? Mathf.Abs(anchor.lossyScale.x) : 1f;
             // The tweak entries are: [0] is the world width and applies only when it is above 0,
             // [1] is a vertical offset in world units, and [2] above 0 cancels the attach
             // rotation. A width tweak overrides the dish and feast widths.
             if (DishModelTweaks.TryGetValue(model, out float[] dishModelTweak))
             {
-                if (dishModelTweak[0] > 0f && extent > 0.001f) factor = (dishModelTweak[0] / wsLossy) / extent;
-                extraDown = dishModelTweak[1] / wsLossy;
+                if (dishModelTweak[0] > 0f && extent > 0.001f) factor = (dishModelTweak[0] / ls) / extent;
+                extraDown = dishModelTweak[1] / ls;
             }
             child.transform.localScale = Vector3.one * factor;
             float cx = oldBounds.center.x - (hasNew ? newBounds.center.x * factor : 0f);

@@ -39,8 +39,7 @@ namespace VikingFoodPlus
                     }
                 }
             }
-            GameObject mead = FindVanillaItem("MeadTasty", "Mead");
-            if (vanillaBase == null || mead == null)
+            if (vanillaBase == null || vanillaMead == null)
             {
                 throw new Exception("Valheim-Met (MeadBaseTasty/MeadTasty) nicht gefunden");
             }
@@ -89,7 +88,7 @@ namespace VikingFoodPlus
                     if (!d.Group)
                     {
                         GameObject item = CloneItem(
-                            "VFP_Mead_" + d.Id, mead,
+                            "VFP_Mead_" + d.Id, vanillaMead,
                             "vfp_mead_" + d.Id.ToLowerInvariant(), "Mead_" + d.Id);
                         // CloneItem clears the consume effect, so the drink effect can only be
                         // attached after cloning.
@@ -779,7 +778,7 @@ namespace VikingFoodPlus
             EffectList effect = null;
             try
             {
-                AudioClip clip = LoadWav("Drink" + variant.ToString());
+                AudioClip clip = LoadWav("Drink" + variant);
                 // A missing clip returns before the cache write, so the load is retried on the
                 // next call; a thrown exception instead caches null for that variant.
                 if (clip == null)
@@ -810,7 +809,7 @@ namespace VikingFoodPlus
                 if (template != null)
                 {
                     geo = PrefabManager.Instance.CreateClonedPrefab(
-                        "sfx_VFP_Drink" + variant.ToString(), template);
+                        "sfx_VFP_Drink" + variant, template);
                     foreach (ZSFX zsfx in geo.GetComponentsInChildren<ZSFX>(true))
                     {
                         // Only the clip is swapped, with ±5% pitch variation, and the template's
@@ -832,7 +831,7 @@ namespace VikingFoodPlus
                 else
                 {
                     geo = PrefabManager.Instance.CreateEmptyPrefab(
-                        "sfx_VFP_Drink" + variant.ToString(), false);
+                        "sfx_VFP_Drink" + variant, false);
                     AudioSource source = geo.AddComponent<AudioSource>();
                     source.clip = clip;
                     source.playOnAwake = true;
@@ -856,7 +855,7 @@ namespace VikingFoodPlus
                         m_attach = true
                     }
                 };
-                Logger.LogInfo("Getraenke: eigenes Trinkgeraeusch " + variant.ToString() +
+                Logger.LogInfo("Getraenke: eigenes Trinkgeraeusch " + variant +
                                (template != null ? " (ueber " + template.name + ")" : " (AudioSource)"));
             }
             catch (Exception e)

@@ -66,8 +66,7 @@ namespace VikingFoodPlus
                 }
                 // Each nested patch class is patched on its own, so one class that fails to patch
                 // is only logged and the others stay active.
-                System.Type[] types = typeof(VictoryPatches).GetNestedTypes(BindingFlags.NonPublic | BindingFlags.Public);
-                foreach (System.Type type in types)
+                foreach (System.Type type in typeof(VictoryPatches).GetNestedTypes(BindingFlags.NonPublic | BindingFlags.Public))
                 {
                     try
                     {

@@ -147,7 +147,7 @@ namespace VikingFoodPlus
                     catch (Exception e) { Logger.LogWarning("Tierfutter-Patch " + t.Name + " nicht aktiv: " + e.Message); }
                 }
             }
-            catch (Exception e) { Logger.LogError("Tierfutter-Patches: " + e.ToString()); }
+            catch (Exception e) { Logger.LogError("Tierfutter-Patches: " + e); }
         }
 
         private void RegisterFeeds()
@@ -185,7 +185,7 @@ namespace VikingFoodPlus
                     }
                 }
             }
-            Logger.LogInfo("Tierfutter: " + added.Count + " Futter für " + string.Join(", ", (FeedAnimals)) + " registriert.");
+            Logger.LogInfo("Tierfutter: " + added.Count + " Futter für " + string.Join(", ", FeedAnimals) + " registriert.");
         }
 
         private ItemDrop RegisterFeed(FeedSpec f)
@@ -380,7 +380,7 @@ namespace VikingFoodPlus
                     catch (Exception e) { Logger.LogWarning("Getraenke-Patch " + t.Name + " nicht aktiv: " + e.Message); }
                 }
             }
-            catch (Exception e) { Logger.LogError("Getraenke-Patches: " + e.ToString()); }
+            catch (Exception e) { Logger.LogError("Getraenke-Patches: " + e); }
         }
 
 
