@@ -389,13 +389,13 @@ namespace VikingFoodPlus
                 }
                 list.RemoveAt(oldest);
             }
-            Entry e2 = new Entry();
-            e2.Id = id;
-            e2.Start = now;
+            Entry entry = new Entry();
+            entry.Id = id;
+            entry.Start = now;
             // Times are in whole game seconds. Example: fed at 1000 with Duration 1800, the entry
             // ends at 2800.
-            e2.End = now + (long)FeedRules.Duration;
-            list.Add(e2);
+            entry.End = now + (long)FeedRules.Duration;
+            list.Add(entry);
             nview.GetZDO().Set(ZdoKey, Serialize(list));
             // Resets the read timer so this client's Update reparses on its next run instead of up
             // to 0.5 s later.

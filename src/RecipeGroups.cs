@@ -74,10 +74,10 @@ namespace VikingFoodPlus
                         ? Activator.CreateInstance(SelectedField.FieldType) : null);
                 }
                 // the pooled elements keep their `selected` child — strip it from all of them
-                var av2 = AvailableField != null ? AvailableField.GetValue(gui) as IList : null;
-                if (av2 != null)
+                var available = AvailableField != null ? AvailableField.GetValue(gui) as IList : null;
+                if (available != null)
                 {
-                    foreach (var r in av2)
+                    foreach (var r in available)
                     {
                         var pi = r.GetType().GetProperty("InterfaceElement");
                         var el = pi != null ? pi.GetValue(r, null) as GameObject : null;
@@ -796,13 +796,13 @@ namespace VikingFoodPlus
                     // only "[", not "$".
                     string title = CauldronFire.Loc(lockedInfo.Length > 4 ? lockedInfo[4] : "$vfp_secret_locked");
                     if (string.IsNullOrEmpty(title) || title.StartsWith("[")) title = "??? – Geheimrezept";
-                    string proc = CauldronFire.Loc(lockedInfo[2]);
+                    string hint = CauldronFire.Loc(lockedInfo[2]);
                     string text = CauldronFire.Loc(lockedInfo.Length > 5 ? lockedInfo[5] : "$vfp_secret_locked_desc");
                     if (string.IsNullOrEmpty(text) || text.StartsWith("[")) text = "Finde die passende Rezeptrolle, um dieses Geheimrezept zu lernen.";
 
                     SetText(NameField != null ? NameField.GetValue(__instance) : null, title);
                     SetText(DescField != null ? DescField.GetValue(__instance) : null,
-                        "<color=#ffd27a>" + proc + "</color>\n\n" + text);
+                        "<color=#ffd27a>" + hint + "</color>\n\n" + text);
                     // The icon is replaced only when the entry has an index 3 and that prefab has
                     // an ItemDrop.
                     if (__instance.m_recipeIcon != null && lockedInfo.Length > 3

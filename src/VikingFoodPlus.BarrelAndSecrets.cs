@@ -107,9 +107,9 @@ namespace VikingFoodPlus
             // An existing StationExtension is left as it is.
             if (go.GetComponent<StationExtension>() == null)
             {
-                var helagPrefab = Jotunn.Managers.PrefabManager.Instance.GetPrefab("piece_workbench_ext1");
-                StationExtension helag = helagPrefab != null ? helagPrefab.GetComponent<StationExtension>() : null;
-                if (helag == null) throw new Exception(
+                var workbenchExtensionPrefab = Jotunn.Managers.PrefabManager.Instance.GetPrefab("piece_workbench_ext1");
+                StationExtension workbenchExtension = workbenchExtensionPrefab != null ? workbenchExtensionPrefab.GetComponent<StationExtension>() : null;
+                if (workbenchExtension == null) throw new Exception(
                     "piece_workbench_ext1 / StationExtension fehlt");
                 StationExtension ext = go.AddComponent<StationExtension>();
                 // Copies every instance field from the workbench extension, so the barrel works as
@@ -121,7 +121,7 @@ namespace VikingFoodPlus
                     // Static and readonly fields are skipped. A field that cannot be set keeps the
                     // value AddComponent gave it.
                     if (f.IsStatic || f.IsInitOnly) continue;
-                    try { f.SetValue(ext, f.GetValue(helag)); }
+                    try { f.SetValue(ext, f.GetValue(workbenchExtension)); }
                     catch (Exception) { }
                 }
             }
@@ -414,22 +414,22 @@ namespace VikingFoodPlus
 
             var scrollPrefab = Jotunn.Managers.PrefabManager.Instance.CreateClonedPrefab("VFP_Scroll_" + sp.Id, "LeatherScraps");
             if (scrollPrefab == null) throw new Exception("Vorlage fuer die Rolle fehlt");
-            var sDrop = scrollPrefab.GetComponent<ItemDrop>();
-            ItemDrop.ItemData.SharedData shared2 = sDrop.m_itemData.m_shared;
-            shared2.m_name = "$vfp_scroll_" + sp.Id.ToLowerInvariant();
-            shared2.m_description = "$vfp_scroll_" + sp.Id.ToLowerInvariant() + "_desc";
-            shared2.m_maxStackSize = 10;
-            shared2.m_weight = 0.1f;
-            shared2.m_teleportable = true;
-            shared2.m_value = 0;
-            sDrop.m_itemData.m_dropPrefab = scrollPrefab;
-            try { ApplyEmbeddedIcon(sDrop, "Scroll_" + sp.Id); }
+            var scrollDrop = scrollPrefab.GetComponent<ItemDrop>();
+            ItemDrop.ItemData.SharedData scrollShared = scrollDrop.m_itemData.m_shared;
+            scrollShared.m_name = "$vfp_scroll_" + sp.Id.ToLowerInvariant();
+            scrollShared.m_description = "$vfp_scroll_" + sp.Id.ToLowerInvariant() + "_desc";
+            scrollShared.m_maxStackSize = 10;
+            scrollShared.m_weight = 0.1f;
+            scrollShared.m_teleportable = true;
+            scrollShared.m_value = 0;
+            scrollDrop.m_itemData.m_dropPrefab = scrollPrefab;
+            try { ApplyEmbeddedIcon(scrollDrop, "Scroll_" + sp.Id); }
             catch (Exception) { }
             try { ApplyScrollModel(scrollPrefab, sp.Seal); }
             catch (Exception e) { Logger.LogWarning("Rollen-Modell " + sp.Id + ": " + e.Message); }
             Jotunn.Managers.ItemManager.Instance.AddItem(new Jotunn.Entities.CustomItem(scrollPrefab, true));
             // Keyed by the scroll's name token, mapping to the dish prefab it teaches.
-            ScrollToSecret[shared2.m_name] = itemName;
+            ScrollToSecret[scrollShared.m_name] = itemName;
             var pats = new System.Collections.Generic.List<string>();
             // Patterns are trimmed and lowercased, and empty parts are dropped. An empty setting
             // puts the scroll in no chest.
@@ -440,7 +440,7 @@ namespace VikingFoodPlus
             // An empty trader means the scroll is not sold.
             string traderKey = secTrader[sp.Id].Value.Trim().ToLowerInvariant();
             if (traderKey.Length > 0)
-                TradeTable.Add(new SecretTrade { Trader = traderKey, Scroll = sDrop,
+                TradeTable.Add(new SecretTrade { Trader = traderKey, Scroll = scrollDrop,
                     Price = scrollPrice.Value, SecretName = "$" + key, Key = secBoss[sp.Id].Value.Trim() });
         }
 

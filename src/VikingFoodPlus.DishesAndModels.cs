@@ -268,13 +268,13 @@ namespace VikingFoodPlus
             float ls = Mathf.Abs(anchor.lossyScale.x) > 1e-5f ? Mathf.Abs(anchor.lossyScale.x) : 1f;
             // Nur Fest-Modelle (VFP_Feast*/VFP_Victory*) bekommen die Festmahl-Breite, alle anderen die Gericht-Breite;
             // eigene Anpassungen aus DishModelTweaks ueberschreiben danach.
-            float dishSoll;
-            if (model.StartsWith("VFP_Feast") || model.StartsWith("VFP_Victory")) dishSoll = FeastWidth;
-            else dishSoll = DishWidth;
+            float targetWidth;
+            if (model.StartsWith("VFP_Feast") || model.StartsWith("VFP_Victory")) targetWidth = FeastWidth;
+            else targetWidth = DishWidth;
             // The target width is in world units, so it is divided by the anchor's world scale and
             // then by the model's widest horizontal size. Example: width 0.4, lossy scale 2 and
             // extent 0.5 give factor 0.4.
-            float factor = extent > 0.001f ? (dishSoll / ls) / extent : 1f;
+            float factor = extent > 0.001f ? (targetWidth / ls) / extent : 1f;
             float extraDown = 0f;
             // The tweak entries are: [0] is the world width and applies only when it is above 0,
             // [1] is a vertical offset in world units, and [2] above 0 cancels the attach
@@ -431,13 +431,13 @@ namespace VikingFoodPlus
         private void ApplyPieceIcon(Piece piece, string id)
         {
             var asm = typeof(VikingFoodPlus).Assembly;
-            string resgna = "VikingFoodPlus.Icons." + id + ".png";
-            using (var stream = asm.GetManifestResourceStream(resgna))
+            string resource = "VikingFoodPlus.Icons." + id + ".png";
+            using (var stream = asm.GetManifestResourceStream(resource))
             {
-                if (stream == null) throw new Exception("Icon resource missing: " + resgna);
+                if (stream == null) throw new Exception("Icon resource missing: " + resource);
                 byte[] bytes = new byte[stream.Length];
-                int read = 0; while (read < bytes.Length) { int n = stream.Read(bytes, read, bytes.Length - read); if (n <= 0) throw new Exception("Unable to read icon: " + resgna); read += n; }
-                var texture = new Texture2D(2, 2, TextureFormat.RGBA32, false); if (!ImageConversion.LoadImage(texture, bytes)) throw new Exception("Invalid PNG: " + resgna);
+                int read = 0; while (read < bytes.Length) { int n = stream.Read(bytes, read, bytes.Length - read); if (n <= 0) throw new Exception("Unable to read icon: " + resource); read += n; }
+                var texture = new Texture2D(2, 2, TextureFormat.RGBA32, false); if (!ImageConversion.LoadImage(texture, bytes)) throw new Exception("Invalid PNG: " + resource);
                 texture.name = "VFP_PieceIcon_" + id;
                 piece.m_icon = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));
             }

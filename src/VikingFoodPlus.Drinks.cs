@@ -615,12 +615,12 @@ namespace VikingFoodPlus
             catch (Exception)
             {
             }
-            Piece geo = geoPiece.GetComponent<Piece>();
-            geo.m_name = "$" + kegKey;
-            geo.m_description = "$" + kegKey + "_desc";
+            Piece pieceData = geoPiece.GetComponent<Piece>();
+            pieceData.m_name = "$" + kegKey;
+            pieceData.m_description = "$" + kegKey + "_desc";
             if (icon != null)
             {
-                geo.m_icon = icon;
+                pieceData.m_icon = icon;
             }
             // Placing the keg consumes one keg stack, which is returned when the piece is
             // deconstructed.
@@ -805,12 +805,12 @@ namespace VikingFoodPlus
                         }
                     }
                 }
-                GameObject geo;
+                GameObject sfx;
                 if (template != null)
                 {
-                    geo = PrefabManager.Instance.CreateClonedPrefab(
+                    sfx = PrefabManager.Instance.CreateClonedPrefab(
                         "sfx_VFP_Drink" + variant, template);
-                    foreach (ZSFX zsfx in geo.GetComponentsInChildren<ZSFX>(true))
+                    foreach (ZSFX zsfx in sfx.GetComponentsInChildren<ZSFX>(true))
                     {
                         // Only the clip is swapped, with ±5% pitch variation, and the template's
                         // particles and meshes are hidden so only sound remains.
@@ -819,37 +819,37 @@ namespace VikingFoodPlus
                         zsfx.m_maxPitch = 1.05f;
                     }
                     foreach (ParticleSystemRenderer r in
-                        geo.GetComponentsInChildren<ParticleSystemRenderer>(true))
+                        sfx.GetComponentsInChildren<ParticleSystemRenderer>(true))
                     {
                         r.enabled = false;
                     }
-                    foreach (MeshRenderer r in geo.GetComponentsInChildren<MeshRenderer>(true))
+                    foreach (MeshRenderer r in sfx.GetComponentsInChildren<MeshRenderer>(true))
                     {
                         r.enabled = false;
                     }
                 }
                 else
                 {
-                    geo = PrefabManager.Instance.CreateEmptyPrefab(
+                    sfx = PrefabManager.Instance.CreateEmptyPrefab(
                         "sfx_VFP_Drink" + variant, false);
-                    AudioSource source = geo.AddComponent<AudioSource>();
+                    AudioSource source = sfx.AddComponent<AudioSource>();
                     source.clip = clip;
                     source.playOnAwake = true;
                     source.spatialBlend = 1f;
                     source.maxDistance = 20f;
-                    TimedDestruction kill = geo.AddComponent<TimedDestruction>();
+                    TimedDestruction kill = sfx.AddComponent<TimedDestruction>();
                     // The fallback object destroys itself half a second after the clip ends; e.g.
                     // a 1.2 s clip lasts 1.7 s.
                     kill.m_timeout = clip.length + 0.5f;
                     kill.m_triggerOnAwake = true;
                 }
-                PrefabManager.Instance.AddPrefab(new CustomPrefab(geo, false));
+                PrefabManager.Instance.AddPrefab(new CustomPrefab(sfx, false));
                 effect = new EffectList();
                 effect.m_effectPrefabs = new EffectList.EffectData[]
                 {
                     new EffectList.EffectData
                     {
-                        m_prefab = geo,
+                        m_prefab = sfx,
                         m_enabled = true,
                         m_variant = -1,
                         m_attach = true

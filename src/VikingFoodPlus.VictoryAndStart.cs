@@ -72,9 +72,9 @@ namespace VikingFoodPlus
                     {
                         harmony.CreateClassProcessor(type).Patch();
                     }
-                    catch (Exception t)
+                    catch (Exception e)
                     {
-                        Logger.LogWarning("Siegesmahl-Patch " + type.Name + " nicht aktiv: " + t.Message);
+                        Logger.LogWarning("Siegesmahl-Patch " + type.Name + " nicht aktiv: " + e.Message);
                     }
                 }
             }
