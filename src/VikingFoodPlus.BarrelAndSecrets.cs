@@ -8,7 +8,6 @@ using BepInEx.Configuration;
 using HarmonyLib;
 using Jotunn.Managers;
 using UnityEngine;
-using VikingFoodPlus;
 
 namespace VikingFoodPlus
 {
